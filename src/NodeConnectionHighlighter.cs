@@ -1,0 +1,37 @@
+using System.Drawing;
+
+using UMD.HCIL.Piccolo;
+using UMD.HCIL.Piccolo.Util;
+
+internal sealed class NodeConnectionHighlighter : NodeConnection
+{
+	private PCamera _camera;
+
+	internal NodeConnectionHighlighter(PNode source, PNode target, PCamera camera)
+		: base(source, target)
+	{
+		_camera = camera;
+	}
+
+	internal NodeConnectionHighlighter(PNode source, PNodeList targets, PCamera camera)
+		: base(source, targets)
+	{
+		_camera = camera;
+	}
+
+	/// <summary>
+	/// Gives the node a faint translucent blue fill on top of the camera highlight; unhighlighting
+	/// clears the fill to null, not to any earlier brush.
+	/// </summary>
+	public override void HighlightNode(PNode node)
+	{
+		HighlightUtil.Highlight(node, _camera);
+		node.Brush = new SolidBrush(Color.FromArgb(30, 128, 128, 255));
+	}
+
+	public override void UnhighlightNode(PNode node)
+	{
+		HighlightUtil.RemoveHighlight(_camera);
+		node.Brush = null;
+	}
+}
