@@ -73,7 +73,7 @@ public sealed class ActivityScheduler {
         this.unscheduledActivities.Add(activity);
       }
 
-      activity.kw(this);
+      activity.SetScheduler(this);
       // The first activity added starts the timer, and later additions leave a running timer
       // alone.
       if (!this.GetActivityTimer().Enabled) {
@@ -122,7 +122,7 @@ public sealed class ActivityScheduler {
       activeListEntries = false; // Start off assuming no activities
 
       foreach (Activity a in unscheduledActivities) {
-        activeListEntries |= a.kx();
+        activeListEntries |= a.IsStepping();
       }
 
       activitiesChanged = false;
@@ -155,7 +155,7 @@ public sealed class ActivityScheduler {
   }
 
   protected void OnTimerTick(Object sender, EventArgs e) {
-    GetCanvas().nn();
+    GetCanvas().ProcessInputs();
   }
 
   /// <summary>
@@ -172,7 +172,7 @@ public sealed class ActivityScheduler {
       int index = (count - 1);
       while (index >= 0) {
         Activity a = sortedActivities[index];
-        a.kw(currentTime);
+        a.Step(currentTime);
         index--;
       }
     }

@@ -167,11 +167,11 @@ internal sealed class BinTreeMatchFinder : SlidingWindow
         // table starts at fixHashSize.
         if (hashArray)
         {
-            uint temp = CrcTables.ya[buffer[cur]] ^ buffer[cur + 1];
+            uint temp = CrcTables.Table[buffer[cur]] ^ buffer[cur + 1];
             hash2Value = temp & 1023u;
             temp ^= (uint)(buffer[cur + 2] << 8);
             hash3Value = temp & 65535u;
-            hashValue = (temp ^ (CrcTables.ya[buffer[cur + 3]] << 5)) & hashMask;
+            hashValue = (temp ^ (CrcTables.Table[buffer[cur + 3]] << 5)) & hashMask;
         }
         else
         {
@@ -311,13 +311,13 @@ internal sealed class BinTreeMatchFinder : SlidingWindow
             uint hashValue;
             if (hashArray)
             {
-                uint temp = CrcTables.ya[buffer[cur]] ^ buffer[cur + 1];
+                uint temp = CrcTables.Table[buffer[cur]] ^ buffer[cur + 1];
                 uint hash2Value = temp & 1023u;
                 hash[hash2Value] = position;
                 temp ^= (uint)(buffer[cur + 2] << 8);
                 uint hash3Value = temp & 65535u;
                 hash[1024u + hash3Value] = position;
-                hashValue = (temp ^ (CrcTables.ya[buffer[cur + 3]] << 5)) & hashMask;
+                hashValue = (temp ^ (CrcTables.Table[buffer[cur + 3]] << 5)) & hashMask;
             }
             else
             {

@@ -115,7 +115,7 @@ public sealed class CanvasInputHandler : InputHandlerBase
 
     public void DispatchEvent(InputEvent e)
     {
-        switch (e.EventType())
+        switch (e.Kind())
         {
             case InputEventType.KeyDown:
                 this.NotifyTarget(e, InputEventType.KeyDown, this.FocusTarget());
@@ -214,7 +214,7 @@ public sealed class CanvasInputHandler : InputHandlerBase
     {
         if (s != null)
         {
-            e.SetEventType(t);
+            e.SetKind(t);
             e.SetHandled(false);
             s.HandleEvent(e);
         }

@@ -86,7 +86,7 @@ internal sealed class DrawingConverter
 
                 // Entries that fail to parse are skipped, so the list can be shorter than the
                 // input. Null or empty input returns null, not an empty list.
-                string[] sColors = ColorList.Split(StringTable.adc(-123675533).ToCharArray());
+                string[] sColors = ColorList.Split(StringTable.GetString(-123675533).ToCharArray());
                 foreach (string s in sColors)
                 {
                     try
@@ -116,7 +116,7 @@ internal sealed class DrawingConverter
     {
         System.Drawing.Color cParseColor = System.Drawing.Color.Empty;
 
-        string sNamedColors = ColorList.Trim().Replace(StringTable.adc(-123675541), string.Empty);
+        string sNamedColors = ColorList.Trim().Replace(StringTable.GetString(-123675541), string.Empty);
 
         // test hex
         if (sNamedColors.Length == 7 && sNamedColors[0] == '#')
@@ -434,7 +434,7 @@ internal sealed class DrawingConverter
     {
         // The fallback font is created first, so any failure below still returns a usable font,
         // never null.
-        System.Drawing.Font fF = new System.Drawing.Font(StringTable.adc(-123679238), 12);
+        System.Drawing.Font fF = new System.Drawing.Font(StringTable.GetString(-123679238), 12);
 
         try
         {
@@ -454,7 +454,7 @@ internal sealed class DrawingConverter
         }
         catch (System.Exception ex)
         {
-            fF = new System.Drawing.Font(StringTable.adc(-123679238), 12);
+            fF = new System.Drawing.Font(StringTable.GetString(-123679238), 12);
         }
 
         return fF;
@@ -473,19 +473,19 @@ internal sealed class DrawingConverter
             // Each field is followed by the separator, including the last one, so the text ends in
             // a separator. Splitting it gives one more, empty, entry than ParsePen reads, and that
             // entry is ignored.
-            serialize += Pen.Color.ToArgb() + StringTable.adc(-123675549);
-            serialize += Pen.Width + StringTable.adc(-123675549);
-            serialize += (int)Pen.StartCap + StringTable.adc(-123675549);
-            serialize += (int)Pen.EndCap + StringTable.adc(-123675549);
+            serialize += Pen.Color.ToArgb() + StringTable.GetString(-123675549);
+            serialize += Pen.Width + StringTable.GetString(-123675549);
+            serialize += (int)Pen.StartCap + StringTable.GetString(-123675549);
+            serialize += (int)Pen.EndCap + StringTable.GetString(-123675549);
             int iStyle = (int)Pen.DashStyle;
-            serialize += iStyle + StringTable.adc(-123675549);
+            serialize += iStyle + StringTable.GetString(-123675549);
             if (iStyle == (int)DashStyle.Custom)
             {
                 if (Pen.DashPattern.Length > 0)
                 {
                     for (int iLoop = 0; iLoop < Pen.DashPattern.Length; iLoop++)
                     {
-                        serialize += Pen.DashPattern[iLoop] + StringTable.adc(-123675533);
+                        serialize += Pen.DashPattern[iLoop] + StringTable.GetString(-123675533);
                     }
                     // The trailing comma is trimmed so the pattern does not leave an empty entry,
                     // which float.Parse would reject in ParsePen.
@@ -494,22 +494,22 @@ internal sealed class DrawingConverter
             }
             // This separator is written even when no dash pattern was added, so the compound array
             // always stays at index 6.
-            serialize += StringTable.adc(-123675549);
+            serialize += StringTable.GetString(-123675549);
             if (Pen.CompoundArray.Length > 0)
             {
                 for (int iLoop = 0; iLoop < Pen.CompoundArray.Length; iLoop++)
                 {
-                    serialize += Pen.CompoundArray[iLoop] + StringTable.adc(-123675533);
+                    serialize += Pen.CompoundArray[iLoop] + StringTable.GetString(-123675533);
                 }
                 serialize = serialize.TrimEnd(new char[1] { ',' });
             }
-            serialize += StringTable.adc(-123675549);
-            serialize += (int)Pen.DashCap + StringTable.adc(-123675549);
-            serialize += Pen.DashOffset + StringTable.adc(-123675549);
-            serialize += (int)Pen.Alignment + StringTable.adc(-123675549);
-            serialize += (int)Pen.LineJoin + StringTable.adc(-123675549);
-            serialize += Pen.MiterLimit + StringTable.adc(-123675549);
-            serialize += FormatMatrix(Pen.Transform) + StringTable.adc(-123675549);
+            serialize += StringTable.GetString(-123675549);
+            serialize += (int)Pen.DashCap + StringTable.GetString(-123675549);
+            serialize += Pen.DashOffset + StringTable.GetString(-123675549);
+            serialize += (int)Pen.Alignment + StringTable.GetString(-123675549);
+            serialize += (int)Pen.LineJoin + StringTable.GetString(-123675549);
+            serialize += Pen.MiterLimit + StringTable.GetString(-123675549);
+            serialize += FormatMatrix(Pen.Transform) + StringTable.GetString(-123675549);
         }
 
         return serialize;
@@ -530,7 +530,7 @@ internal sealed class DrawingConverter
             {
                 // The trailing separator of the last entry is removed below, so ParseGraphicsPath
                 // does not meet an empty entry.
-                sb.Append(string.Format(StringTable.adc(-123675557), pData.Points[iLoop].X, pData.Points[iLoop].Y, (int)pData.Types[iLoop]));
+                sb.Append(string.Format(StringTable.GetString(-123675557), pData.Points[iLoop].X, pData.Points[iLoop].Y, (int)pData.Types[iLoop]));
             }
         }
 
@@ -552,7 +552,7 @@ internal sealed class DrawingConverter
         {
             for (int iV = 0; iV < 6; iV++)
             {
-                serialize += Matrix.Elements[iV] + StringTable.adc(-123675533);
+                serialize += Matrix.Elements[iV] + StringTable.GetString(-123675533);
             }
             serialize = serialize.TrimEnd(new char[1] { ',' });
         }
@@ -593,7 +593,7 @@ internal sealed class DrawingConverter
             // ending "102030". Alpha is never written.
             byte[] bytes = System.BitConverter.GetBytes(Color.ToArgb());
 
-            HTMLValue = StringTable.adc(-123675570);
+            HTMLValue = StringTable.GetString(-123675570);
 
             HTMLValue += System.BitConverter.ToString(bytes, 2, 1);
             HTMLValue += System.BitConverter.ToString(bytes, 1, 1);
@@ -635,13 +635,13 @@ internal sealed class DrawingConverter
         {
             foreach (System.Drawing.Color c in ColorList)
             {
-                serialize += c.ToArgb() + StringTable.adc(-123675533);
+                serialize += c.ToArgb() + StringTable.GetString(-123675533);
             }
         }
 
         // Trimming removes only the final separator run. An empty or null list gives an empty
         // string, which ParseColorList returns as null.
-        return serialize.TrimEnd(StringTable.adc(-123675533).ToCharArray());
+        return serialize.TrimEnd(StringTable.GetString(-123675533).ToCharArray());
     }
     /// <summary>
     /// Rebuild a RectangleF to string
@@ -653,7 +653,7 @@ internal sealed class DrawingConverter
         string serialize = string.Empty;
 
         string value = serialize;
-        value += Rect.X + StringTable.adc(-123675533) + Rect.Y + StringTable.adc(-123675533) + Rect.Width + StringTable.adc(-123675533) + Rect.Height;
+        value += Rect.X + StringTable.GetString(-123675533) + Rect.Y + StringTable.GetString(-123675533) + Rect.Width + StringTable.GetString(-123675533) + Rect.Height;
         serialize = value;
 
         return serialize;
@@ -667,7 +667,7 @@ internal sealed class DrawingConverter
     {
         string serialize = string.Empty;
 
-        serialize = Point.X + StringTable.adc(-123675533) + Point.Y;
+        serialize = Point.X + StringTable.GetString(-123675533) + Point.Y;
 
         return serialize;
     }
@@ -705,7 +705,7 @@ internal sealed class DrawingConverter
         {
             // SizeInPoints is used so the size reads back correctly regardless of the font's
             // original unit.
-            serialize = Font.FontFamily.Name + StringTable.adc(-123675578) + Font.SizeInPoints;
+            serialize = Font.FontFamily.Name + StringTable.GetString(-123675578) + Font.SizeInPoints;
         }
 
         return serialize;
@@ -715,20 +715,20 @@ internal sealed class DrawingConverter
     {
         System.Text.StringBuilder sb = new StringBuilder();
 
-        sb.AppendLine(StringTable.adc(-123675458));
-        sb.AppendLine(StringTable.adc(-123675397));
-        sb.AppendLine(StringTable.adc(-123674873));
-        sb.AppendLine(StringTable.adc(-123674766));
-        sb.AppendLine(StringTable.adc(-123674803));
-        sb.AppendLine(StringTable.adc(-123674701));
-        sb.AppendLine(StringTable.adc(-123674708));
+        sb.AppendLine(StringTable.GetString(-123675458));
+        sb.AppendLine(StringTable.GetString(-123675397));
+        sb.AppendLine(StringTable.GetString(-123674873));
+        sb.AppendLine(StringTable.GetString(-123674766));
+        sb.AppendLine(StringTable.GetString(-123674803));
+        sb.AppendLine(StringTable.GetString(-123674701));
+        sb.AppendLine(StringTable.GetString(-123674708));
 
         return sb.ToString();
     }
 
     internal static string GetDefaultString()
     {
-        return StringTable.adc(-123674655);
+        return StringTable.GetString(-123674655);
     }
     /// <summary>
     /// serialize a pen
@@ -737,11 +737,11 @@ internal sealed class DrawingConverter
     /// <returns>xml</returns>
     internal static string FormatPenStyle(System.Drawing.Pen Pen)
     {
-        string xml = StringTable.adc(-123674669);
+        string xml = StringTable.GetString(-123674669);
 
         // The colour goes through ColorToName, so its alpha is not part of this value.
-        xml = xml.Replace(StringTable.adc(-123675109), ColorToName(Pen.Color));
-        xml = xml.Replace(StringTable.adc(-123675114), Pen.Width.ToString());
+        xml = xml.Replace(StringTable.GetString(-123675109), ColorToName(Pen.Color));
+        xml = xml.Replace(StringTable.GetString(-123675114), Pen.Width.ToString());
 
         return xml;
     }
@@ -752,13 +752,13 @@ internal sealed class DrawingConverter
     /// <returns>xml</returns>
     internal static string FormatBrushStyle(SolidBrush SolidBrush)
     {
-        string xml = StringTable.adc(-123675135);
+        string xml = StringTable.GetString(-123675135);
 
-        xml = xml.Replace(StringTable.adc(-123675109), ColorToName(SolidBrush.Color));
+        xml = xml.Replace(StringTable.GetString(-123675109), ColorToName(SolidBrush.Color));
         // Alpha becomes a fraction of 255. For example, A = 128 gives about 0.502 and A = 255
         // gives 1.
-        string alpha = string.Format(StringTable.adc(-123675043), SolidBrush.Color.A / (float)255);
-        xml = xml.Replace(StringTable.adc(-123675061), alpha);
+        string alpha = string.Format(StringTable.GetString(-123675043), SolidBrush.Color.A / (float)255);
+        xml = xml.Replace(StringTable.GetString(-123675061), alpha);
 
         return xml;
     }
@@ -769,11 +769,11 @@ internal sealed class DrawingConverter
     /// <returns>xml</returns>
     internal static string FormatColorStyle(System.Drawing.Color Color)
     {
-        string xml = StringTable.adc(-123675135);
+        string xml = StringTable.GetString(-123675135);
 
-        xml = xml.Replace(StringTable.adc(-123675109), ColorToName(Color));
-        string alpha = string.Format(StringTable.adc(-123675043), Color.A / (float)255);
-        xml = xml.Replace(StringTable.adc(-123675061), alpha);
+        xml = xml.Replace(StringTable.GetString(-123675109), ColorToName(Color));
+        string alpha = string.Format(StringTable.GetString(-123675043), Color.A / (float)255);
+        xml = xml.Replace(StringTable.GetString(-123675061), alpha);
 
         return xml;
     }
@@ -789,8 +789,8 @@ internal sealed class DrawingConverter
 
         if (GPath != null)
         {
-            sb.AppendLine(StringTable.adc(-123675066));
-            sb.AppendLine(StringTable.adc(-123674966));
+            sb.AppendLine(StringTable.GetString(-123675066));
+            sb.AppendLine(StringTable.GetString(-123674966));
             System.Drawing.Drawing2D.PathData pData = GPath.PathData;
             for (int i = 0; i < pData.Points.Length; i++)
             {
@@ -798,7 +798,7 @@ internal sealed class DrawingConverter
                 // return to it.
                 if (pData.Types[i] == 0) // new subPath
                 {
-                    sb.AppendLine(StringTable.adc(-123674972) + pData.Points[i].X + StringTable.adc(-123675533) + pData.Points[i].Y);
+                    sb.AppendLine(StringTable.GetString(-123674972) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y);
                     firstPoint = pData.Points[i];
                 }
 
@@ -807,16 +807,16 @@ internal sealed class DrawingConverter
                 // all three.
                 if ((pData.Types[i] & 3) == 3) // Bezier
                 {
-                    sb.AppendLine(StringTable.adc(-123674979) + pData.Points[i].X + StringTable.adc(-123675533) + pData.Points[i].Y + StringTable.adc(-123675541) + pData.Points[i + 1].X + StringTable.adc(-123675533) + pData.Points[i + 1].Y + StringTable.adc(-123675541) + pData.Points[i + 2].X + StringTable.adc(-123675533) + pData.Points[i + 2].Y);
+                    sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y + StringTable.GetString(-123675541) + pData.Points[i + 1].X + StringTable.GetString(-123675533) + pData.Points[i + 1].Y + StringTable.GetString(-123675541) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y);
                     // The close flag (128) on the curve's last point adds a degenerate curve back
                     // to the figure's start point.
                     if ((pData.Types[i + 2] & 128) == 128) // last closed subpath
                     {
-                        sb.AppendLine(StringTable.adc(-123674979) + pData.Points[i + 2].X + StringTable.adc(-123675533) + pData.Points[i + 2].Y + StringTable.adc(-123675541) + pData.Points[i + 2].X + StringTable.adc(-123675533) + pData.Points[i + 2].Y + StringTable.adc(-123675541) + firstPoint.X + StringTable.adc(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y + StringTable.GetString(-123675541) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y + StringTable.GetString(-123675541) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
                     }
                     if ((pData.Types[i] & 128) == 128) // close this
                     {
-                        sb.AppendLine(StringTable.adc(-123674986) + firstPoint.X + StringTable.adc(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
                     }
                     i += 2;
                 }
@@ -825,14 +825,14 @@ internal sealed class DrawingConverter
                 // rather than 1, so no extra line point is written for it.
                 if (isVisible(pData.Types[i]))
                 {
-                    sb.AppendLine(StringTable.adc(-123674986) + pData.Points[i].X + StringTable.adc(-123675533) + pData.Points[i].Y);
+                    sb.AppendLine(StringTable.GetString(-123674986) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y);
                     if ((pData.Types[i] & 128) == 128) // close this
                     {
-                        sb.AppendLine(StringTable.adc(-123674986) + firstPoint.X + StringTable.adc(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
                     }
                 }
             }
-            sb.AppendLine(StringTable.adc(-123674993));
+            sb.AppendLine(StringTable.GetString(-123674993));
         }
 
         return sb.ToString();
@@ -913,7 +913,7 @@ internal sealed class DrawingConverter
         // reaches the file system.
         if (quality < 0 || quality > 100)
         {
-            string error = string.Format(StringTable.adc(-123674884), quality);
+            string error = string.Format(StringTable.GetString(-123674884), quality);
             // Create the ArgumentOutOfRangeException exception.
             throw new ArgumentOutOfRangeException(error);
         }
@@ -922,7 +922,7 @@ internal sealed class DrawingConverter
         EncoderParameter qualityParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
         // The given subtype is lower-cased and appended to a fixed prefix to form the lookup key.
         // An unknown subtype makes FindEncoder return null, which is passed on to Image.Save.
-        ImageCodecInfo jpegCodec = FindEncoder(StringTable.adc(-123674354) + mimeTypeEncoder.ToLowerInvariant());
+        ImageCodecInfo jpegCodec = FindEncoder(StringTable.GetString(-123674354) + mimeTypeEncoder.ToLowerInvariant());
         EncoderParameters encoderParams = new EncoderParameters(1);
         encoderParams.Param[0] = qualityParam;
         image.Save(filename, jpegCodec, encoderParams);

@@ -75,7 +75,7 @@ public sealed class ImageNode :PNode{
 	protected override void Paint(PaintContext paintContext) {			
 		if (GetImage() != null) {
 			RectangleF r = Bounds;
-			Graphics g2 = paintContext.ob();
+			Graphics g2 = paintContext.Graphics;
 			// The image is stretched to the node's current bounds, which can differ from its pixel
 			// size after a resize.
 			g2.DrawImage(image, r);

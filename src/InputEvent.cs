@@ -494,7 +494,7 @@ public sealed class InputEvent
 	/// </summary>
 	public PointF CanvasPosition()
 	{
-		return inputHandler.CurrentPosition;
+		return inputHandler.CurrentPosition();
 	}
 
 	/// <summary>
@@ -502,8 +502,8 @@ public sealed class InputEvent
 	/// </summary>
 	public SizeF CanvasDelta()
 	{
-		PointF last = inputHandler.LastPosition;
-		PointF current = inputHandler.CurrentPosition;
+		PointF last = inputHandler.LastPosition();
+		PointF current = inputHandler.CurrentPosition();
 		// Example: last (10, 20) and current (15, 18) give (5, -2).
 		return new SizeF(current.X - last.X, current.Y - last.Y);
 	}

@@ -39,6 +39,7 @@ public sealed partial class MainForm : Form
     private Button showTextButton;
     private Button removeButton;
     private List<Item> items;
+    private SortableBindingList<Item> itemsView;
 
     private void InitializeComponent()
     {
@@ -102,90 +103,90 @@ public sealed partial class MainForm : Form
         this.leftPanel.Controls.Add(this.loadTextButton);
         this.leftPanel.Dock = DockStyle.Left;
         this.leftPanel.Location = new System.Drawing.Point(0, 0);
-        this.leftPanel.Name = StringTable.Get(-123679391);
+        this.leftPanel.Name = StringTable.GetString(-123679391);
         this.leftPanel.Size = new System.Drawing.Size(288, 426);
         this.leftPanel.TabIndex = 0;
         this.removeButton.Location = new System.Drawing.Point(155, 157);
-        this.removeButton.Name = StringTable.Get(-123677070);
+        this.removeButton.Name = StringTable.GetString(-123677070);
         this.removeButton.Size = new System.Drawing.Size(121, 23);
         this.removeButton.TabIndex = 39;
-        this.removeButton.Text = StringTable.Get(-123677083);
+        this.removeButton.Text = StringTable.GetString(-123677083);
         this.removeButton.UseVisualStyleBackColor = true;
         this.removeButton.Click += new EventHandler(this.RemoveButton_Click);
         this.showTextButton.Location = new System.Drawing.Point(155, 128);
-        this.showTextButton.Name = StringTable.Get(-123677112);
+        this.showTextButton.Name = StringTable.GetString(-123677112);
         this.showTextButton.Size = new System.Drawing.Size(121, 23);
         this.showTextButton.TabIndex = 38;
-        this.showTextButton.Text = StringTable.Get(-123676996);
+        this.showTextButton.Text = StringTable.GetString(-123676996);
         this.showTextButton.UseVisualStyleBackColor = true;
         this.showTextButton.Click += new EventHandler(this.ShowTextButton_Click);
         this.shapeButton.Location = new System.Drawing.Point(12, 128);
-        this.shapeButton.Name = StringTable.Get(-123677010);
+        this.shapeButton.Name = StringTable.GetString(-123677010);
         this.shapeButton.Size = new System.Drawing.Size(121, 23);
         this.shapeButton.TabIndex = 37;
-        this.shapeButton.Text = StringTable.Get(-123677027);
+        this.shapeButton.Text = StringTable.GetString(-123677027);
         this.shapeButton.UseVisualStyleBackColor = true;
         this.shapeButton.Click += new EventHandler(this.ShapeButton_Click);
         this.closeButton.Location = new System.Drawing.Point(218, 391);
-        this.closeButton.Name = StringTable.Get(-123677053);
+        this.closeButton.Name = StringTable.GetString(-123677053);
         this.closeButton.Size = new System.Drawing.Size(58, 23);
         this.closeButton.TabIndex = 36;
-        this.closeButton.Text = StringTable.Get(-123676942);
+        this.closeButton.Text = StringTable.GetString(-123676942);
         this.closeButton.UseVisualStyleBackColor = true;
         this.closeButton.Click += new EventHandler(this.CloseButton_Click);
         this.queryHelpButton.Location = new System.Drawing.Point(258, 308);
-        this.queryHelpButton.Name = StringTable.Get(-123676946);
+        this.queryHelpButton.Name = StringTable.GetString(-123676946);
         this.queryHelpButton.Size = new System.Drawing.Size(18, 21);
         this.queryHelpButton.TabIndex = 35;
-        this.queryHelpButton.Text = StringTable.Get(-123676963);
+        this.queryHelpButton.Text = StringTable.GetString(-123676963);
         this.queryHelpButton.UseVisualStyleBackColor = true;
         this.queryHelpButton.Click += new EventHandler(this.QueryHelpButton_Click);
         this.connectionHelpButton.Location = new System.Drawing.Point(258, 234);
-        this.connectionHelpButton.Name = StringTable.Get(-123676971);
+        this.connectionHelpButton.Name = StringTable.GetString(-123676971);
         this.connectionHelpButton.Size = new System.Drawing.Size(18, 21);
         this.connectionHelpButton.TabIndex = 34;
-        this.connectionHelpButton.Text = StringTable.Get(-123676963);
+        this.connectionHelpButton.Text = StringTable.GetString(-123676963);
         this.connectionHelpButton.UseVisualStyleBackColor = true;
         this.connectionHelpButton.Click += new EventHandler(this.ConnectionHelpButton_Click);
         this.loadDatabaseButton.Location = new System.Drawing.Point(12, 378);
-        this.loadDatabaseButton.Name = StringTable.Get(-123676988);
+        this.loadDatabaseButton.Name = StringTable.GetString(-123676988);
         this.loadDatabaseButton.Size = new System.Drawing.Size(121, 23);
         this.loadDatabaseButton.TabIndex = 33;
-        this.loadDatabaseButton.Text = StringTable.Get(-123676368);
+        this.loadDatabaseButton.Text = StringTable.GetString(-123676368);
         this.loadDatabaseButton.UseVisualStyleBackColor = true;
         this.loadDatabaseButton.Click += new EventHandler(this.LoadDatabaseButton_Click);
         this.queryLabel.AutoSize = true;
         this.queryLabel.Location = new System.Drawing.Point(9, 312);
-        this.queryLabel.Name = StringTable.Get(-123676380);
+        this.queryLabel.Name = StringTable.GetString(-123676380);
         this.queryLabel.Size = new System.Drawing.Size(28, 13);
         this.queryLabel.TabIndex = 32;
-        this.queryLabel.Text = StringTable.Get(-123676399);
+        this.queryLabel.Text = StringTable.GetString(-123676399);
         this.queryTextBox.Location = new System.Drawing.Point(12, 328);
         this.queryTextBox.Multiline = true;
-        this.queryTextBox.Name = StringTable.Get(-123676405);
+        this.queryTextBox.Name = StringTable.GetString(-123676405);
         this.queryTextBox.ScrollBars = ScrollBars.Vertical;
         this.queryTextBox.Size = new System.Drawing.Size(264, 44);
         this.queryTextBox.TabIndex = 31;
-        this.queryTextBox.Text = StringTable.Get(-123676296);
+        this.queryTextBox.Text = StringTable.GetString(-123676296);
         this.connectionLabel.AutoSize = true;
         this.connectionLabel.Location = new System.Drawing.Point(9, 238);
-        this.connectionLabel.Name = StringTable.Get(-123676326);
+        this.connectionLabel.Name = StringTable.GetString(-123676326);
         this.connectionLabel.Size = new System.Drawing.Size(130, 13);
         this.connectionLabel.TabIndex = 30;
-        this.connectionLabel.Text = StringTable.Get(-123676329);
+        this.connectionLabel.Text = StringTable.GetString(-123676329);
         this.connectionTextBox.Location = new System.Drawing.Point(12, 254);
         this.connectionTextBox.Multiline = true;
-        this.connectionTextBox.Name = StringTable.Get(-123676234);
+        this.connectionTextBox.Name = StringTable.GetString(-123676234);
         this.connectionTextBox.ScrollBars = ScrollBars.Vertical;
         this.connectionTextBox.Size = new System.Drawing.Size(264, 49);
         this.connectionTextBox.TabIndex = 29;
-        this.connectionTextBox.Text = StringTable.Get(-123676254);
+        this.connectionTextBox.Text = StringTable.GetString(-123676254);
         this.stretchLabel.AutoSize = true;
         this.stretchLabel.Location = new System.Drawing.Point(152, 77);
-        this.stretchLabel.Name = StringTable.Get(-123676201);
+        this.stretchLabel.Name = StringTable.GetString(-123676201);
         this.stretchLabel.Size = new System.Drawing.Size(71, 13);
         this.stretchLabel.TabIndex = 28;
-        this.stretchLabel.Text = StringTable.Get(-123676220);
+        this.stretchLabel.Text = StringTable.GetString(-123676220);
         this.stretchUpDown.DecimalPlaces = 1;
         NumericUpDown numericUpDown = this.stretchUpDown;
         int[] bits = new int[4];
@@ -203,7 +204,7 @@ public sealed partial class MainForm : Form
         bits3[0] = 1;
         bits3[3] = 65536;
         numericUpDown3.Minimum = new decimal(bits3);
-        this.stretchUpDown.Name = StringTable.Get(-123676632);
+        this.stretchUpDown.Name = StringTable.GetString(-123676632);
         this.stretchUpDown.Size = new System.Drawing.Size(47, 20);
         this.stretchUpDown.TabIndex = 27;
         this.stretchUpDown.TextAlign = HorizontalAlignment.Right;
@@ -215,10 +216,10 @@ public sealed partial class MainForm : Form
         this.stretchUpDown.ValueChanged += new EventHandler(this.StretchUpDown_ValueChanged);
         this.labelLengthLabel.AutoSize = true;
         this.labelLengthLabel.Location = new System.Drawing.Point(152, 47);
-        this.labelLengthLabel.Name = StringTable.Get(-123676648);
+        this.labelLengthLabel.Name = StringTable.GetString(-123676648);
         this.labelLengthLabel.Size = new System.Drawing.Size(66, 13);
         this.labelLengthLabel.TabIndex = 26;
-        this.labelLengthLabel.Text = StringTable.Get(-123676651);
+        this.labelLengthLabel.Text = StringTable.GetString(-123676651);
         NumericUpDown numericUpDown5 = this.labelLengthUpDown;
         int[] bits5 = new int[4];
         bits5[0] = 5;
@@ -228,7 +229,7 @@ public sealed partial class MainForm : Form
         int[] bits6 = new int[4];
         bits6[0] = 10;
         numericUpDown6.Minimum = new decimal(bits6);
-        this.labelLengthUpDown.Name = StringTable.Get(-123676665);
+        this.labelLengthUpDown.Name = StringTable.GetString(-123676665);
         this.labelLengthUpDown.Size = new System.Drawing.Size(47, 20);
         this.labelLengthUpDown.TabIndex = 25;
         this.labelLengthUpDown.TextAlign = HorizontalAlignment.Right;
@@ -239,10 +240,10 @@ public sealed partial class MainForm : Form
         this.labelLengthUpDown.ValueChanged += new EventHandler(this.LabelLengthUpDown_ValueChanged);
         this.wordCountLabel.AutoSize = true;
         this.wordCountLabel.Location = new System.Drawing.Point(152, 17);
-        this.wordCountLabel.Name = StringTable.Get(-123679263);
+        this.wordCountLabel.Name = StringTable.GetString(-123679263);
         this.wordCountLabel.Size = new System.Drawing.Size(60, 13);
         this.wordCountLabel.TabIndex = 24;
-        this.wordCountLabel.Text = StringTable.Get(-123676553);
+        this.wordCountLabel.Text = StringTable.GetString(-123676553);
         NumericUpDown numericUpDown8 = this.wordCountUpDown;
         int[] bits8 = new int[4];
         bits8[0] = 10;
@@ -256,7 +257,7 @@ public sealed partial class MainForm : Form
         int[] bits10 = new int[4];
         bits10[0] = 50;
         numericUpDown10.Minimum = new decimal(bits10);
-        this.wordCountUpDown.Name = StringTable.Get(-123676584);
+        this.wordCountUpDown.Name = StringTable.GetString(-123676584);
         this.wordCountUpDown.Size = new System.Drawing.Size(47, 20);
         this.wordCountUpDown.TabIndex = 23;
         this.wordCountUpDown.TextAlign = HorizontalAlignment.Right;
@@ -266,64 +267,64 @@ public sealed partial class MainForm : Form
         numericUpDown11.Value = new decimal(bits11);
         this.wordCountUpDown.ValueChanged += new EventHandler(this.WordCountUpDown_ValueChanged);
         this.loadDataSetButton.Location = new System.Drawing.Point(12, 70);
-        this.loadDataSetButton.Name = StringTable.Get(-123676587);
+        this.loadDataSetButton.Name = StringTable.GetString(-123676587);
         this.loadDataSetButton.Size = new System.Drawing.Size(121, 23);
         this.loadDataSetButton.TabIndex = 22;
-        this.loadDataSetButton.Text = StringTable.Get(-123676606);
+        this.loadDataSetButton.Text = StringTable.GetString(-123676606);
         this.loadDataSetButton.UseVisualStyleBackColor = true;
         this.loadDataSetButton.Click += new EventHandler(this.LoadDataSetButton_Click);
         this.pasteButton.Location = new System.Drawing.Point(12, 99);
-        this.pasteButton.Name = StringTable.Get(-123676490);
+        this.pasteButton.Name = StringTable.GetString(-123676490);
         this.pasteButton.Size = new System.Drawing.Size(121, 23);
         this.pasteButton.TabIndex = 21;
-        this.pasteButton.Text = StringTable.Get(-123676507);
+        this.pasteButton.Text = StringTable.GetString(-123676507);
         this.pasteButton.UseVisualStyleBackColor = true;
         this.pasteButton.Click += new EventHandler(this.PasteButton_Click);
         this.loadLinesButton.Location = new System.Drawing.Point(12, 41);
-        this.loadLinesButton.Name = StringTable.Get(-123676544);
+        this.loadLinesButton.Name = StringTable.GetString(-123676544);
         this.loadLinesButton.Size = new System.Drawing.Size(121, 23);
         this.loadLinesButton.TabIndex = 20;
-        this.loadLinesButton.Text = StringTable.Get(-123676419);
+        this.loadLinesButton.Text = StringTable.GetString(-123676419);
         this.loadLinesButton.UseVisualStyleBackColor = true;
         this.loadLinesButton.Click += new EventHandler(this.LoadLinesButton_Click);
         this.loadFolderButton.Location = new System.Drawing.Point(12, 157);
-        this.loadFolderButton.Name = StringTable.Get(-123676441);
+        this.loadFolderButton.Name = StringTable.GetString(-123676441);
         this.loadFolderButton.Size = new System.Drawing.Size(121, 23);
         this.loadFolderButton.TabIndex = 19;
-        this.loadFolderButton.Text = StringTable.Get(-123676458);
+        this.loadFolderButton.Text = StringTable.GetString(-123676458);
         this.loadFolderButton.UseVisualStyleBackColor = true;
         this.loadFolderButton.Click += new EventHandler(this.LoadFolderButton_Click);
         this.loadTextButton.Location = new System.Drawing.Point(12, 12);
-        this.loadTextButton.Name = StringTable.Get(-123675843);
+        this.loadTextButton.Name = StringTable.GetString(-123675843);
         this.loadTextButton.Size = new System.Drawing.Size(121, 23);
         this.loadTextButton.TabIndex = 18;
-        this.loadTextButton.Text = StringTable.Get(-123675861);
+        this.loadTextButton.Text = StringTable.GetString(-123675861);
         this.loadTextButton.UseVisualStyleBackColor = true;
         this.loadTextButton.Click += new EventHandler(this.LoadTextButton_Click);
         this.topPanel.Controls.Add(this.filterTextBox);
         this.topPanel.Controls.Add(this.filterLabel);
         this.topPanel.Dock = DockStyle.Top;
         this.topPanel.Location = new System.Drawing.Point(288, 0);
-        this.topPanel.Name = StringTable.Get(-123679685);
+        this.topPanel.Name = StringTable.GetString(-123679685);
         this.topPanel.Size = new System.Drawing.Size(493, 48);
         this.topPanel.TabIndex = 1;
-        this.filterTextBox.Font = new System.Drawing.Font(StringTable.Get(-123682513), 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
+        this.filterTextBox.Font = new System.Drawing.Font(StringTable.GetString(-123682513), 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
         this.filterTextBox.Location = new System.Drawing.Point(107, 9);
-        this.filterTextBox.Name = StringTable.Get(-123675888);
+        this.filterTextBox.Name = StringTable.GetString(-123675888);
         this.filterTextBox.Size = new System.Drawing.Size(190, 26);
         this.filterTextBox.TabIndex = 4;
         this.filterTextBox.TextChanged += new EventHandler(this.FilterTextBox_TextChanged);
         this.filterLabel.AutoSize = true;
-        this.filterLabel.Font = new System.Drawing.Font(StringTable.Get(-123682513), 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
+        this.filterLabel.Font = new System.Drawing.Font(StringTable.GetString(-123682513), 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
         this.filterLabel.Location = new System.Drawing.Point(19, 15);
-        this.filterLabel.Name = StringTable.Get(-123675904);
+        this.filterLabel.Name = StringTable.GetString(-123675904);
         this.filterLabel.Size = new System.Drawing.Size(82, 20);
         this.filterLabel.TabIndex = 3;
-        this.filterLabel.Text = StringTable.Get(-123675779);
+        this.filterLabel.Text = StringTable.GetString(-123675779);
         this.gridPanel.Controls.Add(this.itemsGrid);
         this.gridPanel.Dock = DockStyle.Fill;
         this.gridPanel.Location = new System.Drawing.Point(288, 48);
-        this.gridPanel.Name = StringTable.Get(-123675808);
+        this.gridPanel.Name = StringTable.GetString(-123675808);
         this.gridPanel.Size = new System.Drawing.Size(493, 378);
         this.gridPanel.TabIndex = 2;
         this.itemsGrid.AllowUserToAddRows = false;
@@ -332,7 +333,7 @@ public sealed partial class MainForm : Form
         this.itemsGrid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
         this.itemsGrid.Dock = DockStyle.Fill;
         this.itemsGrid.Location = new System.Drawing.Point(0, 0);
-        this.itemsGrid.Name = StringTable.Get(-123675811);
+        this.itemsGrid.Name = StringTable.GetString(-123675811);
         this.itemsGrid.Size = new System.Drawing.Size(493, 378);
         this.itemsGrid.TabIndex = 5;
         this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
@@ -341,8 +342,8 @@ public sealed partial class MainForm : Form
         base.Controls.Add(this.gridPanel);
         base.Controls.Add(this.topPanel);
         base.Controls.Add(this.leftPanel);
-        base.Name = StringTable.Get(-123675829);
-        this.Text = StringTable.Get(-123675715);
+        base.Name = StringTable.GetString(-123675829);
+        this.Text = StringTable.GetString(-123675715);
         base.Shown += new EventHandler(this.MainForm_Shown);
         this.leftPanel.ResumeLayout(false);
         this.leftPanel.PerformLayout();
@@ -389,7 +390,7 @@ public sealed partial class MainForm : Form
             this.itemsView.Refresh();
             // Sorting is applied again after every refresh so that newly loaded entries follow the
             // same order.
-            this.itemsView.ApplySort(StringTable.Get(-123675748));
+            this.itemsView.ApplySort(StringTable.GetString(-123675748));
             this.itemsGrid.DataSource = this.itemsView;
             this.itemsGrid.Focus();
         }
@@ -458,7 +459,7 @@ public sealed partial class MainForm : Form
     {
         try
         {
-            string text = ColorBlender.SelectFile(StringTable.Get(-123675762), StringTable.Get(-123675668));
+            string text = ColorBlender.SelectFile(StringTable.GetString(-123675762), StringTable.GetString(-123675668));
             if (File.Exists(text))
             {
                 WordCloud.LoadFromTextFile(text);
@@ -476,7 +477,7 @@ public sealed partial class MainForm : Form
     {
         try
         {
-            string text = ColorBlender.SelectFile(StringTable.Get(-123675688), StringTable.Get(-123676119));
+            string text = ColorBlender.SelectFile(StringTable.GetString(-123675688), StringTable.GetString(-123676119));
             if (File.Exists(text))
             {
                 WordCloud.LoadLinesFromFile(text);
@@ -494,7 +495,7 @@ public sealed partial class MainForm : Form
     {
         try
         {
-            string text = ColorBlender.SelectFile(StringTable.Get(-123676123), StringTable.Get(-123676158));
+            string text = ColorBlender.SelectFile(StringTable.GetString(-123676123), StringTable.GetString(-123676158));
             if (File.Exists(text))
             {
                 WordCloud.LoadFromDataSetFile(text);
@@ -540,7 +541,7 @@ public sealed partial class MainForm : Form
     {
         try
         {
-            string text = ColorBlender.SelectFile(StringTable.Get(-123679455), StringTable.Get(-123679371));
+            string text = ColorBlender.SelectFile(StringTable.GetString(-123679455), StringTable.GetString(-123679371));
             if (File.Exists(text))
             {
                 WordCloud.AddImageShape(text);
@@ -555,12 +556,12 @@ public sealed partial class MainForm : Form
 
     private void ConnectionHelpButton_Click(object a, EventArgs b)
     {
-        MessageBox.Show(StringTable.Get(-123676034));
+        MessageBox.Show(StringTable.GetString(-123676034));
     }
 
     private void QueryHelpButton_Click(object a, EventArgs b)
     {
-        MessageBox.Show(StringTable.Get(-123675217));
+        MessageBox.Show(StringTable.GetString(-123675217));
     }
 
     /// <summary>

@@ -23,13 +23,13 @@ internal sealed class NodeConnectionHighlighter : NodeConnection
 	/// Gives the node a faint translucent blue fill on top of the camera highlight; unhighlighting
 	/// clears the fill to null, not to any earlier brush.
 	/// </summary>
-	public override void HighlightNode(PNode node)
+	public override void OnNodeAdded(PNode node)
 	{
 		HighlightUtil.Highlight(node, _camera);
 		node.Brush = new SolidBrush(Color.FromArgb(30, 128, 128, 255));
 	}
 
-	public override void UnhighlightNode(PNode node)
+	public override void OnNodeRemoved(PNode node)
 	{
 		HighlightUtil.RemoveHighlight(_camera);
 		node.Brush = null;

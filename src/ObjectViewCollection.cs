@@ -88,4 +88,59 @@ internal sealed partial class ObjectViewCollection<T> : List<KeyValuePair<Object
 		enumerator.Owner = this;
 		return enumerator;
 	}
+
+	/// <summary>
+	/// Walks Owner's views in order, starting at the index given to the constructor.
+	/// </summary>
+	internal sealed class ObjectViewEnumerator : IEnumerator<ObjectView<T>>
+	{
+		public ObjectViewCollection<T> Owner;
+		private int _start;
+		private int _next;
+		private ObjectView<T> _current;
+
+		public ObjectViewEnumerator(int start)
+		{
+			_start = start;
+			_next = start;
+		}
+
+		public ObjectView<T> Current
+		{
+			get
+			{
+				return _current;
+			}
+		}
+
+		object IEnumerator.Current
+		{
+			get
+			{
+				return _current;
+			}
+		}
+
+		public bool MoveNext()
+		{
+			if (_next < 0 || _next >= Owner.Count)
+			{
+				_current = null;
+				return false;
+			}
+			_current = Owner[_next].Key.GetView();
+			_next++;
+			return true;
+		}
+
+		public void Reset()
+		{
+			_next = _start;
+			_current = null;
+		}
+
+		public void Dispose()
+		{
+		}
+	}
 }

@@ -148,10 +148,10 @@ class LocatorHandle : PPath
 		if (cLocator != null)
 		{
 			RectangleF parentBounds = Bounds;
-			PointF locationp = cLocator.Locate();
+			PointF locationp = cLocator.ToPoint();
 			if (cLocator is PNodeLocator)
 			{
-				PNode fellowP = ((PNodeLocator)cLocator).Node;
+				PNode fellowP = ((PNodeLocator)cLocator).GetNode();
 				PNode parentNode = this.Parent;
 				locationp = fellowP.LocalToGlobal(locationp);
 				locationp = GlobalToLocal(locationp);
@@ -186,14 +186,14 @@ sealed class DragInputListener : DragListenerBase
 	/// </summary>
 	public override bool doesAcceptEvent(InputEvent aEvent)
 	{
-		if ((aEvent.Type != InputEventType.MouseEnter)
-		    && (aEvent.Type != InputEventType.MouseLeave)
-		    && (aEvent.Type != InputEventType.MouseMove))
+		if ((aEvent.Kind() != InputEventType.MouseEnter)
+		    && (aEvent.Kind() != InputEventType.MouseLeave)
+		    && (aEvent.Kind() != InputEventType.MouseMove))
 		{
 			// left mouse button
-			if ((aEvent.IsMouseEvent && (aEvent.Button == MouseButtons.Left)) && base.doesAcceptEvent(aEvent))
+			if ((aEvent.IsMouseEvent() && (aEvent.Button() == MouseButtons.Left)) && base.doesAcceptEvent(aEvent))
 			{
-				aEvent.Handled = true;
+				aEvent.SetHandled(true);
 				return true;
 			}
 		}
@@ -203,14 +203,14 @@ sealed class DragInputListener : DragListenerBase
 	protected override void OnStartDrag(object sender, InputEvent aDragEvent)
 	{
 		base.OnStartDrag(sender, aDragEvent);
-		cParentNode.RaisePositionDragged(sender, aDragEvent.GetPosition(cParentNode), aDragEvent);
+		cParentNode.RaisePositionDragged(sender, aDragEvent.GetPositionRelativeTo(cParentNode), aDragEvent);
 	}
 
 	protected override void OnDrag(object sender, InputEvent aDragEvent)
 	{
 		base.OnDrag(sender, aDragEvent);				
 		// Zero-size moves are filtered out so listeners only see real movement.
-		SizeF delta = aDragEvent.GetDelta(cParentNode);
+		SizeF delta = aDragEvent.LocalOffset(cParentNode);
 		if ((delta.Width != 0) || (delta.Height != 0) )
 		{
 			cParentNode.RaiseSizeDragged(sender, delta, aDragEvent);
@@ -219,7 +219,7 @@ sealed class DragInputListener : DragListenerBase
 	protected override void OnEndDrag(object sender, InputEvent aDragEvent)
 	{					
 		base.OnEndDrag(sender, aDragEvent);
-		cParentNode.RaisePositionDropped(sender, aDragEvent.GetPosition(cParentNode), aDragEvent);
+		cParentNode.RaisePositionDropped(sender, aDragEvent.GetPositionRelativeTo(cParentNode), aDragEvent);
 	}
 }
 
@@ -241,12 +241,12 @@ sealed class HoverInputListener : HoverInputListener2
 	/// </summary>
 	public override bool doesAcceptEvent(InputEvent aEvent)
 	{
-		if (((aEvent.Type == InputEventType.MouseEnter)
-		        || (aEvent.Type == InputEventType.MouseLeave)
-		        || (aEvent.Type == InputEventType.MouseMove))
+		if (((aEvent.Kind() == InputEventType.MouseEnter)
+		        || (aEvent.Kind() == InputEventType.MouseLeave)
+		        || (aEvent.Kind() == InputEventType.MouseMove))
 		        && base.doesAcceptEvent(aEvent))
 		{
-			aEvent.Handled = true;
+			aEvent.SetHandled(true);
 			return true;
 		}
 		return false;

@@ -62,9 +62,9 @@ public sealed class WordCloud
 
     public static void ApplyRootShape (GraphicsPath shape)
     {
-        CloudRoot.asx (shape);
-        CloudRoot.asz (ColorPalette.GetBackgroundBrush ());
-        CloudRoot.asz (ColorPalette.GetBackgroundPen ());
+        CloudRoot.SetPath (shape);
+        CloudRoot.SetFillBrush (ColorPalette.GetBackgroundBrush ());
+        CloudRoot.SetOutlinePen (ColorPalette.GetBackgroundPen ());
     }
 
     public static int RotationMode ()
@@ -151,25 +151,25 @@ public sealed class WordCloud
         if (owner is CloudHostForm) hostForm = (CloudHostForm) owner;
 
         canvas = targetCanvas;
-        CanvasHelper.qt (canvas);
+        CanvasHelper.CheckLicense (canvas);
         canvas.Camera.DoubleClick += new CameraClickHandler (OnCameraDoubleClick);
         CreateRoot (canvas);
         CreateHighlighter ();
         ColorPalette.Initialize (canvas);
         CreateTooltip ();
 
-        watermark.so (CanvasHelper.qq);
-        watermark.so (new Font (StringTable.adc (-123695968), 50f));
-        busyCaption.so (StringTable.adc (-123695979));
-        busyCaption.so (new System.Drawing.SolidBrush (Color.Red));
+        watermark.SetText (CanvasHelper.WatermarkText);
+        watermark.SetFont (new Font (StringTable.GetString (-123695968), 50f));
+        busyCaption.SetText (StringTable.GetString (-123695979));
+        busyCaption.SetTextBrush (new System.Drawing.SolidBrush (Color.Red));
         busyCaption.SetOffset (10f, 10f);
-        busyCaption.so (new Font (StringTable.adc (-123695968), 20f));
+        busyCaption.SetFont (new Font (StringTable.GetString (-123695968), 20f));
         busyCaption.Visible = false;
         targetCanvas.Camera.AddChild (busyCaption);
 
         // by default lets show 200 words
         SetMaxWordCount (200);
-        wordFont = new Font (StringTable.adc (-123679238), 30.0f);
+        wordFont = new Font (StringTable.GetString (-123679238), 30.0f);
         RotationAngles = new List<float> ();
         Entries = new Dictionary <string, Item> ();
     }
@@ -177,12 +177,12 @@ public sealed class WordCloud
     static void CreateRoot (PCanvas targetCanvas)
     {
         CloudRoot = new WordNode ();
-        CloudRoot.ata (0);
+        CloudRoot.SetGroupId (0);
 
         GraphicsPath shape = new GraphicsPath ();
         shape.AddRectangle (new RectangleF (0, 0, 4500, 3000));
         ApplyRootShape (shape);
-        targetCanvas.Layer.Tag = StringTable.adc (-123695882);
+        targetCanvas.Layer.Tag = StringTable.GetString (-123695882);
         targetCanvas.Layer.AddChild (CloudRoot);
         targetCanvas.Focus ();
     }
@@ -208,25 +208,25 @@ public sealed class WordCloud
     {
         if (tooltipsEnabled == true) return;
 
-        PNode picked = e.yi ().akm ().xg ();
+        PNode picked = e.InputHandler ().HoverTarget ().PickedNode;
         string text = string.Empty;
         if (picked is WordNode)
         {
             if (picked.Equals (CloudRoot))
             {
-                text = string.Format (StringTable.adc (-123695890), (int) picked.Bounds.Width, (int) picked.Bounds.Height);
+                text = string.Format (StringTable.GetString (-123695890), (int) picked.Bounds.Width, (int) picked.Bounds.Height);
             }
-            else if (((WordNode) picked).bbt () != null)
+            else if (((WordNode) picked).GetLayer () != null)
             {
-                text = ((WordNode) picked).bbt ().Narration;
+                text = ((WordNode) picked).GetLayer ().Narration;
             }
         }
 
-        PointF position = e.yi ();
+        PointF position = e.CanvasPosition ();
         // The tooltip is a child of the camera, so the pointer position is changed to camera
         // coordinates. This keeps it beside the pointer at any zoom.
-        position = e.yi ().xg (position, canvas.Camera);
-        tooltip.so (text);
+        position = e.Transform ().CanvasToLocal (position, canvas.Camera);
+        tooltip.SetText (text);
         tooltip.SetOffset (position.X + 8, position.Y - 8);
     }
 
@@ -235,8 +235,8 @@ public sealed class WordCloud
     static void CreateTooltip ()
     {
         hoverListener = new HoverInputListener2 ();
-        hoverListener.lj = new PointerMoveHandler (OnPointerMove);
-        hoverListener.lk = new PointerExitHandler (OnPointerExit);
+        hoverListener.PointerMove = new PointerMoveHandler (OnPointerMove);
+        hoverListener.PointerExit = new PointerExitHandler (OnPointerExit);
         canvas.Camera.AddInputEventListener (hoverListener);
         tooltip = new CaptionNode ();
         // The tooltip is not pickable, so the pick under the pointer finds the node beneath it,
@@ -248,10 +248,10 @@ public sealed class WordCloud
     static void CreateHighlighter ()
     {
         selectableNodes = new PNodeList ();
-        selectableNodes.axz (canvas.Layer);
-        selectableNodes.axz (CloudRoot);
+        selectableNodes.Add (canvas.Layer);
+        selectableNodes.Add (CloudRoot);
         highlighter = new NodeConnectionHighlighter (canvas.Layer, selectableNodes, canvas.Camera);
-        highlighter.le += new SelectionChangedHandler (OnSelectionChanged);
+        MessageBus.GetDefault ().AddListener (NodeConnection.SelectionEventKey, new SelectionChangedHandler (OnSelectionChanged));
     }
 
     internal static void SetSelectionMode (bool enabled)
@@ -268,22 +268,22 @@ public sealed class WordCloud
         {
             canvas.AddInputEventListener (canvas.PanEventHandler);
             canvas.AddInputEventListener (canvas.ZoomEventHandler);
-            highlighter.wp ();
+            highlighter.ClearSelection ();
             canvas.RemoveInputEventListener (highlighter);
         }
 
-        canvas.Root.nk ().akk (canvas.Camera.ToPickPath ());
+        canvas.Root.GetInputHandler ().FocusTarget (canvas.Camera.ToPickPath ());
     }
 
     static void OnSelectionChanged (object sender, InputEvent e)
     {
-        HighlightUtil.rm (canvas.Camera);
+        HighlightUtil.RelocateHandles (canvas.Camera);
     }
 
     public static PNode GetFirstSelected ()
     {
         PNode selected = null;
-        if (highlighter != null) if (highlighter.__n9ba227aa9996f6e6f2770830 () != null) if (highlighter.__n9ba227aa9996f6e6f2770830 ().Count > 0) selected = highlighter.__n9ba227aa9996f6e6f2770830 ().axy (0);
+        if (highlighter != null) if (highlighter.GetSelectedNodeList () != null) if (highlighter.GetSelectedNodeList ().Count > 0) selected = highlighter.GetSelectedNodeList ()[0];
         return selected;
     }
 
@@ -325,7 +325,7 @@ public sealed class WordCloud
             List <string> stopWords = new List <String> ();
             // Stop words are compared in lower case (see the check below), so the list should hold
             // lower-case forms.
-            stopWords.AddRange (Delimiters.aoe.Split ((StringTable.adc (-123675541).ToCharArray ())));
+            stopWords.AddRange (Delimiters.PrimaryLabel.Split ((StringTable.GetString (-123675541).ToCharArray ())));
 
             Entries.Clear ();
             using (StreamReader reader = File.OpenText (path))
@@ -333,10 +333,10 @@ public sealed class WordCloud
                 while (reader.EndOfStream == false)
                 {
                     string line = reader.ReadLine ();
-                    string[] tokens = line.Split ((StringTable.adc (-123675541).ToCharArray ()));
+                    string[] tokens = line.Split ((StringTable.GetString (-123675541).ToCharArray ()));
                     foreach (string token in tokens)
                     {
-                        string word = ColorBlender.azn (token);
+                        string word = ColorBlender.CleanWord (token);
                         if (word.Trim ().Length > 0)
                         {
                             if (stopWords.Contains (word.ToLower ()) == false)
@@ -347,7 +347,7 @@ public sealed class WordCloud
                                 bool isNumber = double.TryParse (word, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out number);
                                 if (isNumber == false)
                                 {
-                                    word = word.Replace (StringTable.adc (-123695915), string.Empty);
+                                    word = word.Replace (StringTable.GetString (-123695915), string.Empty);
                                     if (Entries.ContainsKey (word))
                                     {
                                         // A repeated word adds 1 per occurrence, so its weight is
@@ -365,7 +365,7 @@ public sealed class WordCloud
                 }
             }
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695923)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695923)); }
 
         layoutDirty = true;
     }
@@ -379,7 +379,7 @@ public sealed class WordCloud
         {
             string trimmed = line.Trim ();
             string narration = string.Empty;
-            string[] parts = trimmed.Split ((StringTable.adc (-123695316).ToCharArray ()));
+            string[] parts = trimmed.Split ((StringTable.GetString (-123695316).ToCharArray ()));
             try
             {
                 string word = parts[0].Trim ();
@@ -404,7 +404,7 @@ public sealed class WordCloud
                     }
                 }
             }
-            catch (Exception) { throw new Exception (StringTable.adc (-123695323)); }
+            catch (Exception) { throw new Exception (StringTable.GetString (-123695323)); }
         }
 
         layoutDirty = true;
@@ -414,12 +414,12 @@ public sealed class WordCloud
     {
         if (text.Length == 0) return;
         Entries.Clear ();
-        string[] lines = text.Split ((StringTable.adc (-123695359).ToCharArray ()));
+        string[] lines = text.Split ((StringTable.GetString (-123695359).ToCharArray ()));
         foreach (string line in lines)
         {
             string trimmed = line.Trim ();
             string narration = string.Empty;
-            string[] parts = trimmed.Split ((StringTable.adc (-123695316).ToCharArray ()));
+            string[] parts = trimmed.Split ((StringTable.GetString (-123695316).ToCharArray ()));
             try
             {
                 string word = parts[0].Trim ();
@@ -440,7 +440,7 @@ public sealed class WordCloud
                     }
                 }
             }
-            catch (Exception) { throw new Exception (StringTable.adc (-123695239)); }
+            catch (Exception) { throw new Exception (StringTable.GetString (-123695239)); }
         }
 
         layoutDirty = true;
@@ -488,10 +488,10 @@ public sealed class WordCloud
                         Entries.Add (word, item);
                     }
                 }
-                catch (Exception) { throw new Exception (StringTable.adc (-123695323)); }
+                catch (Exception) { throw new Exception (StringTable.GetString (-123695323)); }
             }
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695278)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695278)); }
 
         layoutDirty = true;
     }
@@ -521,7 +521,7 @@ public sealed class WordCloud
                     Entries.Add (word, item);
                 }
             }
-            catch (Exception) { throw new Exception (StringTable.adc (-123695323)); }
+            catch (Exception) { throw new Exception (StringTable.GetString (-123695323)); }
         }
 
         layoutDirty = true;
@@ -545,7 +545,7 @@ public sealed class WordCloud
                 Entries.Add (file.Name, new Item (file.Name, file.Length));
             }
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695171)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695171)); }
 
         layoutDirty = true;
     }
@@ -557,12 +557,12 @@ public sealed class WordCloud
             if (Entries == null) Entries = new Dictionary <string, Item> ();
 
             Bitmap bitmap = (Bitmap) Bitmap.FromFile (path, true);
-            GraphicsPath outline = ImageOutliner.ale (bitmap);
+            GraphicsPath outline = ImageOutliner.TraceOutline (bitmap);
             // An image shape gets the current largest weight, so it sizes like the heaviest word.
             // With no entries this is float.MinValue.
             float weight = GetMaxWeight ();
             Item item = new Item (path, weight);
-            item.zd (DrawingConverter.FormatGraphicsPath (outline));
+            item.SetNarration (DrawingConverter.FormatGraphicsPath (outline));
             // The file path is the key, so adding the same image twice throws from Add.
             Entries.Add (item.Text, item);
         }
@@ -605,7 +605,7 @@ public sealed class WordCloud
                 // characters.
                 string label = entry.Text.Length > MaxLabelLength () ? entry.Text.Substring (0, MaxLabelLength ()) : entry.Text;
                 WordNode node = new WordNode (label, entry.Weight);
-                node.asz (entry);
+                node.SetLayer (entry);
                 WordNodes.Add (node);
             }
 
@@ -621,22 +621,22 @@ public sealed class WordCloud
 
             // Layout needs at least one node here. Weights span from the heaviest (index 0 after
             // the descending sort) to the lightest (last index).
-            float range = WordNodes[0].bbv ();
-            float minWeight = WordNodes[WordNodes.Count - 1].bbv ();
+            float range = WordNodes[0].GetWeight ();
+            float minWeight = WordNodes[WordNodes.Count - 1].GetWeight ();
             // The range is never below 1, so the division below cannot be by zero. With weights 10
             // and 2 the range is 8; with every weight equal to 5 it becomes 1, and every node
             // normalises to 0.
             range = Math.Max (1, (range - minWeight));
 
-            if (CanvasHelper.qt () == 0)
+            if (CanvasHelper.LicenseState () == 0)
             {
-                string trialText = StringTable.adc (-123695193);
-                string[] trialWords = trialText.Split ((StringTable.adc (-123675533).ToCharArray ()));
+                string trialText = StringTable.GetString (-123695193);
+                string[] trialWords = trialText.Split ((StringTable.GetString (-123675533).ToCharArray ()));
                 foreach (string trialWord in trialWords)
                 {
                     WordNode trialNode = new WordNode (trialWord.Trim (), range * .6f);
-                    trialNode.asz (true);
-                    trialNode.asz (new Item ());
+                    trialNode.SetSelected (true);
+                    trialNode.SetLayer (new Item ());
                     // Each trial node goes in at the front, so these nodes come before the
                     // weighted words. Their weight of 0.6 of the range is fixed before
                     // normalisation.
@@ -648,13 +648,13 @@ public sealed class WordCloud
             {
                 // This normalises each weight to 0..1 against the kept set. With min 2 and range
                 // 8, weight 6 gives (6 - 2) / 8 = 0.5, and the heaviest word gives 1.
-                node.asz (Math.Abs (node.bbv () - minWeight) / range);
+                node.SetWeight (Math.Abs (node.GetWeight () - minWeight) / range);
             }
 
             layoutDirty = false;
             renderDirty = true;
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695134)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695134)); }
     }
 
     public static void ArrangeWords ()
@@ -666,10 +666,10 @@ public sealed class WordCloud
             foreach (WordNode node in WordNodes)
             {
                 GraphicsPath path = new GraphicsPath ();
-                float size = ColorBlender.abv (node.bbv (), 40, 280);
-                if (node.bbt ().zd ())
+                float size = ColorBlender.Interpolate (node.GetWeight (), 40, 280);
+                if (node.GetLayer ().HasNarration ())
                 {
-                    path.AddPath (DrawingConverter.ParseGraphicsPath (node.bbt ().azk ()), false);
+                    path.AddPath (DrawingConverter.ParseGraphicsPath (node.GetLayer ().GetNarrationText ()), false);
                     float targetWidth = size;
                     RectangleF shapeBounds = path.GetBounds ();
                     // An image outline is scaled uniformly so its width equals the computed size.
@@ -681,7 +681,7 @@ public sealed class WordCloud
                 }
                 else
                 {
-                    path.AddString (node.bbu (), wordFont.FontFamily, (int) wordFont.Style, size, PointF.Empty, StringFormat.GenericTypographic);
+                    path.AddString (node.GetLabel (), wordFont.FontFamily, (int) wordFont.Style, size, PointF.Empty, StringFormat.GenericTypographic);
                 }
 
                 // The stretch is applied before the rotation, so it always acts along the text's
@@ -701,25 +701,25 @@ public sealed class WordCloud
                 transform = new Matrix ();
                 transform.Translate (-bounds.X, -bounds.Y);
                 path.Transform (transform);
-                node.asx (path);
+                node.SetPath (path);
 
-                if (node.bbw ())
+                if (node.IsSelected ())
                 {
-                    node.asz (ColorPalette.DefaultBrush);
-                    node.asz (ColorPalette.DefaultPen);
+                    node.SetFillBrush (ColorPalette.DefaultBrush);
+                    node.SetOutlinePen (ColorPalette.DefaultPen);
                 }
                 else
                 {
                     int colorIndex = random.Next (ColorPalette.Colors.Count);
-                    node.asz (ColorPalette.Brushes[colorIndex]);
-                    node.asz (ColorPalette.Pens[colorIndex]);
+                    node.SetFillBrush (ColorPalette.Brushes[colorIndex]);
+                    node.SetOutlinePen (ColorPalette.Pens[colorIndex]);
                 }
 
-                node.ata (wordScale);
+                node.BuildVisibilityGrid (wordScale);
                 // Only nodes not already in the layer are added, so a re-render after a style
                 // change does not add a node twice.
                 if (node.Parent == null) canvas.Layer.AddChild (node);
-                if (CanvasHelper.qt () == 0)
+                if (CanvasHelper.LicenseState () == 0)
                 {
                     if (watermark.Parent == null) canvas.Layer.AddChild (watermark);
                 }
@@ -727,7 +727,7 @@ public sealed class WordCloud
 
             renderDirty = false;
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695164)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695164)); }
     }
 
     public static void StartLayoutWorker ()
@@ -750,14 +750,14 @@ public sealed class WordCloud
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler (OnLayoutCompleted);
             worker.RunWorkerAsync ();
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695577)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695577)); }
     }
 
     static void OnLayoutCompleted (object sender, RunWorkerCompletedEventArgs e)
     {
         try
         {
-            RectangleF rootBounds = CloudRoot.asx ().GetBounds ();
+            RectangleF rootBounds = CloudRoot.GetPath ().GetBounds ();
             // Unplaced words line up in a column that starts 10% of the shape's width to the right
             // of the shape, level with its top. For a 4500-wide shape the column starts 450 units
             // past its right edge.
@@ -765,17 +765,17 @@ public sealed class WordCloud
             PlacedCount = 0;
             foreach (WordNode node in WordNodes)
             {
-                if (node.ata () < 0)
+                if (node.GetGroupId () < 0)
                 {
-                    node.AnimateToBounds (position.X + CloudRoot.Offset.X, position.Y + CloudRoot.Offset.Y, node.bbx ().Width, node.bbx ().Height, 2000);
+                    node.AnimateToBounds (position.X + CloudRoot.Offset.X, position.Y + CloudRoot.Offset.Y, node.GetSelectionBounds ().Width, node.GetSelectionBounds ().Height, 2000);
                     // Each unplaced word moves down by 105% of its height, which leaves a 5% gap
                     // between stacked words.
-                    position.Y = position.Y + (node.bbx ().Height*1.05f);
+                    position.Y = position.Y + (node.GetSelectionBounds ().Height*1.05f);
                     PlacedCount++;
                 }
             }
 
-            if (CanvasHelper.qt () == 0)
+            if (CanvasHelper.LicenseState () == 0)
             {
                 position = new PointF (rootBounds.Left, rootBounds.Bottom + (rootBounds.Height*0.01f));
                 watermark.AnimateToBounds (position.X + CloudRoot.Offset.X, position.Y + CloudRoot.Offset.Y, watermark.Bounds.Width, watermark.Bounds.Height, 2000);
@@ -786,9 +786,9 @@ public sealed class WordCloud
             // this completion step is still moving nodes.
             isBusy = false;
             busyCaption.Visible = false;
-            if (hostForm != null) hostForm.ig ();
+            if (hostForm != null) hostForm.OnBuildFinished ();
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695577)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695577)); }
     }
 
     static void OnLayoutProgress (object sender, ProgressChangedEventArgs e)
@@ -799,12 +799,12 @@ public sealed class WordCloud
             {
                 WordNode node = (WordNode) e.UserState;
                 WordNode target = node;
-                target.AnimateToBounds (node.bca ().X, node.bca ().Y, node.bbx ().Width, node.bbx ().Height, 2000);
-                node.ata (0);
+                target.AnimateToBounds (node.GetAnchorPoint ().X, node.GetAnchorPoint ().Y, node.GetSelectionBounds ().Width, node.GetSelectionBounds ().Height, 2000);
+                node.SetGroupId (0);
                 node.InvalidatePaint ();
             }
         }
-        catch (Exception) { throw new Exception (StringTable.adc (-123695577)); }
+        catch (Exception) { throw new Exception (StringTable.GetString (-123695577)); }
     }
 
     static void OnLayoutWork (object sender, DoWorkEventArgs e)
@@ -814,21 +814,21 @@ public sealed class WordCloud
         {
             // A new engine is built each run from the current root shape and word scale. A shape
             // change therefore takes effect on the next run.
-            placementEngine = new PlacementEngine (CloudRoot.asx (), wordScale);
+            placementEngine = new PlacementEngine (CloudRoot.GetPath (), wordScale);
             PointF position = PointF.Empty;
             foreach (var node in WordNodes)
             {
                 // Each node starts this pass at -1. OnLayoutProgress sets it to 0 only for nodes
                 // the engine placed. OnLayoutCompleted stacks the nodes still below zero beside
                 // the shape, and ExportSvg writes only nodes at 0.
-                node.ata (-1);
+                node.SetGroupId (-1);
                 node.SetOffset (0f, 0f);
                 // When placement fails, the node keeps -1 and no progress is reported for it.
-                if (placementEngine.vm (node, out position))
+                if (placementEngine.TryPlace (node, out position))
                 {
                     // The engine works in the root's path coordinates, so the root's offset is
                     // added to get a layer position.
-                    node.asz (PointF.Add (position, new SizeF (CloudRoot.Offset)));
+                    node.SetAnchorPoint (PointF.Add (position, new SizeF (CloudRoot.Offset)));
                     // ReportProgress raises ProgressChanged on the thread that started the worker.
                     // That is the UI thread, so the node is animated and repainted there, not on
                     // the worker thread.
@@ -849,12 +849,12 @@ public sealed class WordCloud
 
         try
         {
-            if ((highlighter.__n9ba227aa9996f6e6f2770830 () != null) && (highlighter.__n9ba227aa9996f6e6f2770830 ().Count == 1))
+            if ((highlighter.GetSelectedNodeList () != null) && (highlighter.GetSelectedNodeList ().Count == 1))
             {
-                if (highlighter.__n9ba227aa9996f6e6f2770830 ().axy (0) is WordNode) word = (WordNode) highlighter.__n9ba227aa9996f6e6f2770830 ().axy (0);
+                if (highlighter.GetSelectedNodeList ()[0] is WordNode) word = (WordNode) highlighter.GetSelectedNodeList ()[0];
                 // The cloned path is rotated, so the node's current path stays unchanged until the
                 // result is assigned.
-                GraphicsPath path = (GraphicsPath) word.asx ().Clone ();
+                GraphicsPath path = (GraphicsPath) word.GetPath ().Clone ();
                 RectangleF originalBounds = path.GetBounds ();
                 matrix = new Matrix ();
                 // Moving to the origin first makes the 90-degree turn pivot on the word's corner.
@@ -868,8 +868,8 @@ public sealed class WordCloud
                 matrix = new Matrix ();
                 matrix.Translate (-(rotatedBounds.X), -(rotatedBounds.Y));
                 path.Transform (matrix);
-                word.asx (path);
-                word.ata (wordScale);
+                word.SetPath (path);
+                word.BuildVisibilityGrid (wordScale);
                 // The word keeps its original top-left corner and takes the rotated width and
                 // height.
                 word.Bounds = new RectangleF (originalBounds.X, originalBounds.Y, rotatedBounds.Width, rotatedBounds.Height);
@@ -877,7 +877,7 @@ public sealed class WordCloud
             }
             else
             {
-                throw new Exception (StringTable.adc (-123695603));
+                throw new Exception (StringTable.GetString (-123695603));
             }
         }
         catch (Exception) { throw; }
@@ -903,11 +903,11 @@ public sealed class WordCloud
             // The cloud is scaled to fit a 1024 by 661 area, keeping its aspect ratio. For bounds
             // of 4500 by 3000 the factors are 0.2276 and 0.2203, so 0.2203 is used.
             float scale = Math.Min (1024/bounds.Width, 661/bounds.Height);
-            fragment = fragment.Replace (StringTable.adc (-123695550), scale.ToString ());
+            fragment = fragment.Replace (StringTable.GetString (-123695550), scale.ToString ());
             // The translation moves the scaled bounds' left edge to x = 10, leaving a 10-unit
             // margin. The next line does the same for the top edge.
-            fragment = fragment.Replace (StringTable.adc (-123695425), ((-scale*bounds.X) + 10).ToString ());
-            fragment = fragment.Replace (StringTable.adc (-123695441), ((-scale*bounds.Y) + 10).ToString ());
+            fragment = fragment.Replace (StringTable.GetString (-123695425), ((-scale*bounds.X) + 10).ToString ());
+            fragment = fragment.Replace (StringTable.GetString (-123695441), ((-scale*bounds.Y) + 10).ToString ());
             svg.AppendLine (fragment);
             foreach (PNode child in canvas.Layer.ChildrenReference)
             {
@@ -916,20 +916,20 @@ public sealed class WordCloud
                     WordNode node = (WordNode) child;
                     // Only words marked as placed are written; words stacked beside the shape are
                     // left out.
-                    if (node.ata () == 0)
+                    if (node.GetGroupId () == 0)
                     {
-                        GraphicsPath outline = (GraphicsPath) node.asx ().Clone ();
+                        GraphicsPath outline = (GraphicsPath) node.GetPath ().Clone ();
                         // The clone is moved into global coordinates, so the node's own path is
                         // not changed and each word lands where it shows on the canvas.
                         outline.Transform (node.LocalToGlobalMatrix.MatrixReference);
                         fragment = DrawingConverter.FormatPathData (outline);
                         if (ColorPalette.GetShowLayer () == true)
                         {
-                            fragment = fragment.Replace (StringTable.adc (-123695457), DrawingConverter.FormatPenStyle (node.bbz ()));
+                            fragment = fragment.Replace (StringTable.GetString (-123695457), DrawingConverter.FormatPenStyle (node.GetOutlinePen ()));
                         }
                         else
                         {
-                            fragment = fragment.Replace (StringTable.adc (-123695457), DrawingConverter.FormatBrushStyle (node.bby ()));
+                            fragment = fragment.Replace (StringTable.GetString (-123695457), DrawingConverter.FormatBrushStyle (node.GetFillBrush ()));
                         }
 
                         svg.AppendLine (fragment);
@@ -954,35 +954,35 @@ public sealed class WordCloud
             using (XmlWriter writer = XmlWriter.Create (builder, settings))
             {
                 writer.WriteStartDocument (true);
-                writer.WriteStartElement (StringTable.adc (-123695476));
-                writer.WriteStartElement (StringTable.adc (-123695366));
-                writer.WriteElementString (StringTable.adc (-123695381), DrawingConverter.FormatGraphicsPath (CloudRoot.asx ()));
-                writer.WriteElementString (StringTable.adc (-123695406), DrawingConverter.FormatBrushArgb (ColorPalette.GetBackgroundBrush ()));
-                writer.WriteElementString (StringTable.adc (-123694791), DrawingConverter.FormatPen (ColorPalette.GetBackgroundPen ()));
+                writer.WriteStartElement (StringTable.GetString (-123695476));
+                writer.WriteStartElement (StringTable.GetString (-123695366));
+                writer.WriteElementString (StringTable.GetString (-123695381), DrawingConverter.FormatGraphicsPath (CloudRoot.GetPath ()));
+                writer.WriteElementString (StringTable.GetString (-123695406), DrawingConverter.FormatBrushArgb (ColorPalette.GetBackgroundBrush ()));
+                writer.WriteElementString (StringTable.GetString (-123694791), DrawingConverter.FormatPen (ColorPalette.GetBackgroundPen ()));
                 writer.WriteEndElement ();
 
-                writer.WriteStartElement (StringTable.adc (-123694802));
-                writer.WriteElementString (StringTable.adc (-123694821), RotationMode ().ToString ());
-                writer.WriteElementString (StringTable.adc (-123694833), MaxWordCount ().ToString ());
-                writer.WriteElementString (StringTable.adc (-123694731), MaxLabelLength ().ToString ());
-                writer.WriteElementString (StringTable.adc (-123694756), HorizontalStretch ().ToString ());
-                writer.WriteElementString (StringTable.adc (-123694779), DrawingConverter.FormatFont (WordFont ()));
-                writer.WriteElementString (StringTable.adc (-123694665), DrawingConverter.FormatColorArgb (ColorPalette.GetGradientStart ()));
-                writer.WriteElementString (StringTable.adc (-123694691), DrawingConverter.FormatColorArgb (ColorPalette.GetGradientEnd ()));
-                writer.WriteElementString (StringTable.adc (-123694717), ColorPalette.GetRainbow () ? StringTable.adc (-123694616) : StringTable.adc (-123695882));
+                writer.WriteStartElement (StringTable.GetString (-123694802));
+                writer.WriteElementString (StringTable.GetString (-123694821), RotationMode ().ToString ());
+                writer.WriteElementString (StringTable.GetString (-123694833), MaxWordCount ().ToString ());
+                writer.WriteElementString (StringTable.GetString (-123694731), MaxLabelLength ().ToString ());
+                writer.WriteElementString (StringTable.GetString (-123694756), HorizontalStretch ().ToString ());
+                writer.WriteElementString (StringTable.GetString (-123694779), DrawingConverter.FormatFont (WordFont ()));
+                writer.WriteElementString (StringTable.GetString (-123694665), DrawingConverter.FormatColorArgb (ColorPalette.GetGradientStart ()));
+                writer.WriteElementString (StringTable.GetString (-123694691), DrawingConverter.FormatColorArgb (ColorPalette.GetGradientEnd ()));
+                writer.WriteElementString (StringTable.GetString (-123694717), ColorPalette.GetRainbow () ? StringTable.GetString (-123694616) : StringTable.GetString (-123695882));
                 writer.WriteEndElement ();
 
-                writer.WriteStartElement (StringTable.adc (-123694624));
+                writer.WriteStartElement (StringTable.GetString (-123694624));
                 foreach (Item entry in Entries.Values)
                 {
-                    writer.WriteStartElement (StringTable.adc (-123694626));
-                    writer.WriteElementString (StringTable.adc (-123694648), entry.Text);
+                    writer.WriteStartElement (StringTable.GetString (-123694626));
+                    writer.WriteElementString (StringTable.GetString (-123694648), entry.Text);
                     // The weight is written with the current culture, the same culture float.Parse
                     // uses on load. A file saved and loaded under different decimal separators
                     // will not parse.
-                    writer.WriteElementString (StringTable.adc (-123694649), entry.Weight.ToString ());
-                    writer.WriteElementString (StringTable.adc (-123695064), entry.Narration);
-                    writer.WriteElementString (StringTable.adc (-123695076), entry.azk ());
+                    writer.WriteElementString (StringTable.GetString (-123694649), entry.Weight.ToString ());
+                    writer.WriteElementString (StringTable.GetString (-123695064), entry.Narration);
+                    writer.WriteElementString (StringTable.GetString (-123695076), entry.GetNarrationText ());
                     writer.WriteEndElement ();
                 }
 
@@ -993,7 +993,7 @@ public sealed class WordCloud
 
             // The XML is stored through BinaryCodec, and LoadFromXml reverses it with ayr. Both
             // methods must change together.
-            File.WriteAllBytes (path, BinaryCodec.ql (builder.ToString ()));
+            File.WriteAllBytes (path, BinaryCodec.Encode (builder.ToString ()));
         }
         catch (Exception) { throw; }
     }
@@ -1003,7 +1003,7 @@ public sealed class WordCloud
         try
         {
             Entries.Clear ();
-            string content = (string) BinaryCodec.ayr (File.ReadAllBytes (path));
+            string content = (string) BinaryCodec.Decode (File.ReadAllBytes (path));
             using (StringReader stringReader = new StringReader (content))
             {
                 Item item = null;
@@ -1014,17 +1014,17 @@ public sealed class WordCloud
                         if (reader.IsStartElement ())
                         {
                             string name = reader.Name;
-                            if (name == StringTable.adc (-123694624))
+                            if (name == StringTable.GetString (-123694624))
                             {
                                 // The entry list element clears again, so entries read before it
                                 // in the same file are discarded.
                                 Entries.Clear ();
                             }
-                            else if (name == StringTable.adc (-123694626))
+                            else if (name == StringTable.GetString (-123694626))
                             {
                                 item = new Item ();
                             }
-                            else if (name == StringTable.adc (-123694648))
+                            else if (name == StringTable.GetString (-123694648))
                             {
                                 item.Text = reader.ReadString ();
                                 // The item is keyed as soon as its text is read, and later
@@ -1033,64 +1033,64 @@ public sealed class WordCloud
                                 // from Add.
                                 Entries.Add (item.Text, item);
                             }
-                            else if (name == StringTable.adc (-123694649))
+                            else if (name == StringTable.GetString (-123694649))
                             {
                                 item.Weight = float.Parse (reader.ReadString ());
                             }
-                            else if (name == StringTable.adc (-123695064))
+                            else if (name == StringTable.GetString (-123695064))
                             {
                                 item.Narration = reader.ReadString ();
                             }
-                            else if (name == StringTable.adc (-123695076))
+                            else if (name == StringTable.GetString (-123695076))
                             {
                                 string shape = reader.ReadString ();
-                                if (shape.Trim ().Length > 0) item.zd (shape);
+                                if (shape.Trim ().Length > 0) item.SetNarration (shape);
                             }
-                            else if (name == StringTable.adc (-123695381))
+                            else if (name == StringTable.GetString (-123695381))
                             {
-                                CloudRoot.asx (DrawingConverter.ParseGraphicsPath (reader.ReadString ()));
+                                CloudRoot.SetPath (DrawingConverter.ParseGraphicsPath (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123695406))
+                            else if (name == StringTable.GetString (-123695406))
                             {
                                 ColorPalette.GetBackgroundBrush ().Color = ((SolidBrush) DrawingConverter.ParseSolidBrush (reader.ReadString ())).Color;
                             }
-                            else if (name == StringTable.adc (-123694791))
+                            else if (name == StringTable.GetString (-123694791))
                             {
                                 ColorPalette.GetBackgroundPen ().Color = DrawingConverter.ParsePen (reader.ReadString ()).Color;
                             }
-                            else if (name == StringTable.adc (-123694821))
+                            else if (name == StringTable.GetString (-123694821))
                             {
                                 // These values go through the setters, so saved values are clamped
                                 // the same way as values set in the UI.
                                 SetRotationMode (int.Parse (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694833))
+                            else if (name == StringTable.GetString (-123694833))
                             {
                                 SetMaxWordCount (int.Parse (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694731))
+                            else if (name == StringTable.GetString (-123694731))
                             {
                                 SetMaxLabelLength (int.Parse (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694756))
+                            else if (name == StringTable.GetString (-123694756))
                             {
                                 SetHorizontalStretch (float.Parse (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694779))
+                            else if (name == StringTable.GetString (-123694779))
                             {
                                 SetWordFont (DrawingConverter.ParseFont (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694665))
+                            else if (name == StringTable.GetString (-123694665))
                             {
                                 ColorPalette.SetGradientStart (DrawingConverter.ParseArgbColor (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694691))
+                            else if (name == StringTable.GetString (-123694691))
                             {
                                 ColorPalette.SetGradientEnd (DrawingConverter.ParseArgbColor (reader.ReadString ()));
                             }
-                            else if (name == StringTable.adc (-123694717))
+                            else if (name == StringTable.GetString (-123694717))
                             {
-                                ColorPalette.SetRainbow (reader.ReadString () == StringTable.adc (-123694616));
+                                ColorPalette.SetRainbow (reader.ReadString () == StringTable.GetString (-123694616));
                             }
                         }
                     }
@@ -1110,19 +1110,19 @@ public sealed class WordCloud
             StringBuilder builder = new StringBuilder ();
             foreach (Item entry in Entries.Values)
             {
-                if (!entry.zd ())
+                if (!entry.HasNarration ())
                 {
-                    builder.Append (entry.Text + StringTable.adc (-123679021));
+                    builder.Append (entry.Text + StringTable.GetString (-123679021));
                     builder.Append (entry.Weight);
                     // The separator is added only when there is a narration, but AppendLine ends
                     // every entry's line.
                     if (entry.Narration.Length > 0)
-                        builder.Append (StringTable.adc (-123679021));
+                        builder.Append (StringTable.GetString (-123679021));
                     builder.AppendLine (entry.Narration);
                 }
             }
 
-            string tempFile = Path.GetTempFileName ().Replace (StringTable.adc (-123695104), StringTable.adc (-123697457));
+            string tempFile = Path.GetTempFileName ().Replace (StringTable.GetString (-123695104), StringTable.GetString (-123697457));
             File.WriteAllText (tempFile, builder.ToString ());
             Process.Start (tempFile);
         }
@@ -1153,6 +1153,6 @@ public sealed class WordCloud
     static int CompareByWeight (WordNode first, WordNode second)
     {
         // Comparing second to first gives descending weight order.
-        return second.bbv ().CompareTo (first.bbv ());
+        return second.GetWeight ().CompareTo (first.GetWeight ());
     }
 }

@@ -135,7 +135,7 @@ public sealed class WordNode : PNode {
 		for (int column = 0; column < columns; column++) {
 			for (int row = 0; row < rows; row++) {
 				if (region.IsVisible(column*cellSize, row*cellSize, cellSize, cellSize)) {
-					visibilityGrid.alm[column][row] = true;
+					visibilityGrid.Cells[column][row] = true;
 				}
 			}
 		}
@@ -172,7 +172,7 @@ public sealed class WordNode : PNode {
 	protected bool ShouldDrawDetail(PaintContext paintContext) {
     // On-screen size is the view's x-scale times the largest side. For example, scale 0.5 and
     // extent 40 give 20, which is then compared with the threshold.
-    return (paintContext.ob().Transform.Elements[0] * this.maxExtent) > this.drawScaleThreshold;
+    return (paintContext.Graphics.Transform.Elements[0] * this.maxExtent) > this.drawScaleThreshold;
 	}
 
 	protected override void Paint(PaintContext paintContext) {
@@ -184,9 +184,9 @@ public sealed class WordNode : PNode {
 			return;
     }
     try {
-      Graphics graphics = paintContext.ob();
+      Graphics graphics = paintContext.Graphics;
       // Below the fill threshold, a filled bounding rectangle stands in for the word shape.
-      if ((paintContext.ob().Transform.Elements[0] * this.maxExtent) < this.fillScaleThreshold) {
+      if ((paintContext.Graphics.Transform.Elements[0] * this.maxExtent) < this.fillScaleThreshold) {
         graphics.FillRectangle(fillBrush, bounds);
       } else {
         if (ColorPalette.GetShowLayer()) {

@@ -14,7 +14,7 @@ static class Program {
 		// Only the first argument is passed on. Without arguments an empty string is used.
 		if (args.Length > 0) argument = Convert.ToString(args[0]);
 		CloudHostForm form = new CloudHostForm();
-		form.id(argument);
+		form.OpenFile(argument);
 		Application.Run(form);
 	}
 }

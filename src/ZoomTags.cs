@@ -30,11 +30,11 @@ public sealed class PlacementEngine {
         outsideRegion.Xor(shape);
         for (int x = 0; x < gridWidth; x++) {
             for (int y = 0; y < gridHeight; y++) {
-                grid.alm[x][y] = false;
+                grid.Cells[x][y] = false;
                 // IsVisible with a rectangle is true when any part of the cell touches the outside
                 // area, so cells crossing the outline are blocked too.
                 if (outsideRegion.IsVisible(bounds.X + x * this.cellSize, bounds.Y + y * this.cellSize, this.cellSize, this.cellSize)) {
-                    grid.alm[x][y] = true;
+                    grid.Cells[x][y] = true;
                 }
             }
         }
@@ -68,12 +68,12 @@ public sealed class PlacementEngine {
                 int cellY = System.Convert.ToInt32((candidate.Y - bounds.Y) / cellSize);
                 if (IsFree(node, cellX, cellY)) {
                     location = candidate;
-                    if (node.visibilityGrid.alm.Length > 0) {
+                    if (node.visibilityGrid.Cells.Length > 0) {
                         for (int dx = 0; dx < nodeGridWidth; dx++) {
                             for (int dy = 0; dy < nodeGridHeight; dy++) {
                                 // Only the word's own set cells are marked, so other words can
                                 // fill the gaps inside its box.
-                                if (node.visibilityGrid.alm[dx][dy]) grid.alm[dx + cellX][dy + cellY] = true;
+                                if (node.visibilityGrid.Cells[dx][dy]) grid.Cells[dx + cellX][dy + cellY] = true;
                             }
                         }
                     }
@@ -88,7 +88,7 @@ public sealed class PlacementEngine {
     private bool IsFree(WordNode node, int cellX, int cellY) {
         try {
             // A word with an empty visibility grid fits anywhere and marks nothing.
-            if (node.visibilityGrid.alm.Length <= 0) {
+            if (node.visibilityGrid.Cells.Length <= 0) {
                 return true;
             }
             for (int x = 0; x < nodeGridWidth; x++) {
@@ -99,7 +99,7 @@ public sealed class PlacementEngine {
                     if (!(y + cellY <= gridHeight)) {
                         return false;
                     }
-                    if (node.visibilityGrid.alm[x][y] && grid.alm[x + cellX][y + cellY]) {
+                    if (node.visibilityGrid.Cells[x][y] && grid.Cells[x + cellX][y + cellY]) {
                         return false;
                     }
                 }
@@ -225,7 +225,7 @@ internal class NodeConnection : DragListenerBase {
         }
     }
     private void PostSelectionChanged() {
-        MessageBus.rx().rx(SelectionEventKey, (object)this);
+        MessageBus.GetDefault().Post(SelectionEventKey, (object)this);
     }
     public virtual void AddNode(UMD.HCIL.Piccolo.PNode node) {
         if (TryAddNode(node)) {
@@ -320,8 +320,8 @@ internal class NodeConnection : DragListenerBase {
     /// The caller gets a copy, so changing it does not alter the targets.
     /// </summary>
     public virtual UMD.HCIL.Piccolo.Util.PNodeList GetTargets() => new UMD.HCIL.Piccolo.Util.PNodeList(targets);
-    protected override void OnPress(object sender, InputEvent e) {
-        base.OnPress(sender, e);
+    protected override void OnStartDrag(object sender, InputEvent e) {
+        base.OnStartDrag(sender, e);
         RecordDragStart(e);
         if (HasNoDragTarget(e)) {
             StartMarquee(e);
@@ -353,20 +353,20 @@ internal class NodeConnection : DragListenerBase {
             MoveSelectedNodes(e);
         }
     }
-    protected override void OnRelease(object sender, InputEvent e) {
-        base.OnRelease(sender, e);
+    protected override void OnEndDrag(object sender, InputEvent e) {
+        base.OnEndDrag(sender, e);
         if (HasNoDragTarget(e)) {
             EndMarquee(e);
         } else {
             ClearDragTarget(e);
         }
     }
-    public virtual bool IsShiftDown(InputEvent e) => (e.Modifiers & System.Windows.Forms.Keys.Shift) == System.Windows.Forms.Keys.Shift;
+    public virtual bool IsShiftDown(InputEvent e) => (e.Modifiers() & System.Windows.Forms.Keys.Shift) == System.Windows.Forms.Keys.Shift;
     public virtual bool HasNoDragTarget(InputEvent e) => pressedNode == null;
     protected virtual void RecordDragStart(InputEvent e) {
-        canvasPressPoint = e.CanvasPosition;
-        pressPoint = e.Position;
-        pressedNode = e.Path.PickedNode;
+        canvasPressPoint = e.CanvasPosition();
+        pressPoint = e.Position();
+        pressedNode = e.PickedNode();
         // Picking the camera means the press hit empty canvas. Clearing pressedNode makes the
         // gesture a marquee instead of a move.
         if (pressedNode is UMD.HCIL.Piccolo.PCamera) {
@@ -411,19 +411,19 @@ internal class NodeConnection : DragListenerBase {
         // A camera parent draws in canvas coordinates, so the visible rectangle uses canvas
         // positions. The hit rectangle below always uses the event positions.
         if (marqueeParent is UMD.HCIL.Piccolo.PCamera) {
-            rect = GeometryUtil.xy(rect, canvasPressPoint);
-            rect = GeometryUtil.xy(rect, e.CanvasPosition);
+            rect = GeometryUtil.AddPointToRect(rect, canvasPressPoint);
+            rect = GeometryUtil.AddPointToRect(rect, e.CanvasPosition());
         } else {
-            rect = GeometryUtil.xy(rect, pressPoint);
-            rect = GeometryUtil.xy(rect, e.Position);
+            rect = GeometryUtil.AddPointToRect(rect, pressPoint);
+            rect = GeometryUtil.AddPointToRect(rect, e.Position());
         }
         rect = marquee.GlobalToLocal(rect);
         marquee.Reset();
         TrySetMarqueeSize(rect.Width, rect.Height);
         marquee.SetPathToRectangle(rect.X, rect.Y, rect.Width, rect.Height);
         rect = System.Drawing.RectangleF.Empty;
-        rect = GeometryUtil.xy(rect, pressPoint);
-        rect = GeometryUtil.xy(rect, e.Position);
+        rect = GeometryUtil.AddPointToRect(rect, pressPoint);
+        rect = GeometryUtil.AddPointToRect(rect, e.Position());
         // The marquee contents are rebuilt on every drag event from the current rectangle.
         marqueeNodes.Clear();
         SelectionRegion region = CreateRegion(rect);
@@ -501,8 +501,8 @@ internal class NodeConnection : DragListenerBase {
         if (marquee != null) return marquee.Bounds; else return System.Drawing.RectangleF.Empty;
     }
     protected virtual void MoveSelectedNodes(InputEvent e) {
-        System.Drawing.SizeF delta = e.Delta;
-        delta = e.Camera.LocalToView(delta);
+        System.Drawing.SizeF delta = e.CanvasDelta();
+        delta = e.Camera().LocalToView(delta);
         foreach (UMD.HCIL.Piccolo.PNode node in selection.Keys) {
             // The delta is taken from camera space to view space and then into each parent's local
             // space. Nodes under different transforms therefore move the same screen distance.
@@ -530,7 +530,7 @@ internal class NodeConnection : DragListenerBase {
     }
     public override void OnKeyDown(object sender, InputEvent e) {
         base.OnKeyDown(sender, e);
-        if (e.KeyCode == System.Windows.Forms.Keys.Delete && deleteKeyActive) {
+        if (e.KeyCode() == System.Windows.Forms.Keys.Delete && deleteKeyActive) {
             // The selection is cleared directly, so OnNodeRemoved and the selection event do not
             // fire for deleted nodes.
             foreach (UMD.HCIL.Piccolo.PNode node in selection.Keys) {
@@ -551,5 +551,11 @@ internal class NodeConnection : DragListenerBase {
             Bounds = bounds;
             Owner = owner;
         }
+        /// <summary>
+        /// Takes pickable nodes whose bounds meet the rectangle, other than the marquee and the
+        /// selectable parents themselves.
+        /// </summary>
+        public override bool Accept(UMD.HCIL.Piccolo.PNode node) => node.Pickable && node != Owner.marquee && !AcceptChildrenOf(node) && node.Bounds.IntersectsWith(node.GlobalToLocal(Bounds));
+        public override bool AcceptChildrenOf(UMD.HCIL.Piccolo.PNode node) => Owner.targets.Contains(node);
     }
 }

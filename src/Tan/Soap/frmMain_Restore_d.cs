@@ -463,12 +463,12 @@ namespace Tan.Zui.PiccX
 
         internal override float GetX()
         {
-            return GeometryUtil.xy(this.node.Bounds).X;
+            return GeometryUtil.GetCenter2D(this.node.Bounds).X;
         }
 
         internal override float GetY()
         {
-            return GeometryUtil.xy(this.node.Bounds).Y;
+            return GeometryUtil.GetCenter2D(this.node.Bounds).Y;
         }
 
         protected PNode node;
@@ -481,24 +481,24 @@ namespace UMD.HCIL.Piccolo.Event
     {
         public PZoomEventHandler()
         {
-            this.lb = new AcceptsEventDelegate(this.PZoomEventHandlerAcceptsEvent);
+            this.AcceptsEvent = new AcceptsEventDelegate(this.PZoomEventHandlerAcceptsEvent);
         }
 
         protected virtual bool PZoomEventHandlerAcceptsEvent(InputEvent e)
         {
             bool result;
             // Accepts only right-button mouse events that no other handler has already handled.
-            if (!e.IsMouseEvent)
+            if (!e.IsMouseEvent())
             {
                 result = false;
             }
-            else if (e.Handled)
+            else if (e.Handled())
             {
                 result = false;
             }
             else
             {
-                bool flag = e.Button != MouseButtons.Right;
+                bool flag = e.Button() != MouseButtons.Right;
                 if (flag)
                 {
                     result = false;
@@ -538,15 +538,15 @@ namespace UMD.HCIL.Piccolo.Event
         protected override void OnDragActivityFirstStep(object sender, InputEvent e)
         {
             // Saved before the base call so the anchor is set before any drag step runs.
-            this.zoomPoint = e.PositionRelativeToCanvas;
+            this.zoomPoint = e.Position();
             base.OnDragActivityFirstStep(sender, e);
         }
 
         protected override void OnDragActivityStep(object sender, InputEvent e)
         {
             base.OnDragActivityStep(sender, e);
-            PCamera camera = e.Camera;
-            PointF pointF = e.Position;
+            PCamera camera = e.Camera();
+            PointF pointF = e.CanvasPosition();
             PointF position = this.Position;
             // Horizontal drag distance in pixels between this event and the handler's Position;
             // dragging right zooms in and dragging left zooms out.
