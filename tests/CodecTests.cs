@@ -84,7 +84,7 @@ public class LzmaCoderTests
         Random random = new Random(3);
         byte[] data = new byte[600 * 1024];
         for (int i = 0; i < data.Length; i++)
-            data[i] = i < 1000 || random.Next(8) == 0 ? (byte)random.Next(256) : data[i - 1 - random.Next(3) * 997];
+            data[i] = i < 50000 || random.Next(64) == 0 ? (byte)random.Next(256) : data[i - 49999];
         byte[] packed = Pack(data, 1u << 16);
         Assert.Equal(1u << 16, BitConverter.ToUInt32(packed, 1));
         Assert.True(packed.Length < data.Length / 2);
@@ -134,9 +134,11 @@ public class CoderPartsTests
             found[pos] = distances.Take((int)finder.GetMatches(distances)).ToArray();
         }
         Assert.Empty(found[0]);
-        // "abc" at distance 6, then "abcde" at distance 10, each distance minus one.
+        // Pairs of length and distance minus one: "abc" 6 back, then "abcx" 5 back and
+        // "abcde" 11 back.
         Assert.Equal(new uint[] { 3, 5 }, found[6]);
-        Assert.Equal(new uint[] { 3, 3, 5, 9 }, found[10]);
+        Assert.Equal(new uint[] { 3, 4, 5, 10 }, found[11]);
+        // Fewer than 4 bytes left: no lookup.
         Assert.Empty(found[13]);
     }
 
@@ -176,6 +178,7 @@ public class CoderPartsTests
         encoder.ShiftLow();
         encoder.low = 0xFF000000;
         encoder.ShiftLow();
+        encoder.low = 0xFF000000;
         encoder.ShiftLow();
         Assert.Equal(new byte[] { 0x00 }, stream.ToArray());
         // The carry raises 0x12 and turns both held 0xFF bytes into 0x00.
@@ -218,6 +221,6 @@ public class CoderPartsTests
         window.CopyMatch(0, 3);
         window.CopyMatch(6, 4);
         window.Detach();
-        Assert.Equal("abababaaaa" + "baaa", Encoding.ASCII.GetString(stream.ToArray()));
+        Assert.Equal("abababaaaa" + "baba", Encoding.ASCII.GetString(stream.ToArray()));
     }
 }
