@@ -153,8 +153,9 @@ public class CoderPartsTests
         for (int i = 0; i < 40; i++)
         {
             Assert.Equal((byte)i, window.PeekByte(0));
-            if (i >= 4)
-                Assert.Equal((byte)(i - 4), window.PeekByte(-4));
+            // A slide keeps keepSizeBefore bytes of history plus one.
+            if (i >= 5)
+                Assert.Equal((byte)(i - 5), window.PeekByte(-5));
             window.AdvancePosition();
         }
         Assert.Equal(16, window.buffer.Length);
