@@ -96,7 +96,8 @@ public sealed class WordNode : PNode {
 			path = new GraphicsPath();
 		}
 		path.Reset();
-		path.AddPath(value,false);
+		// Mono's libgdiplus crashes adding a path without points (an empty trial word gives one).
+		if (value.PointCount > 0) path.AddPath(value,false);
 		pathBounds =path.GetBounds();
 		Bounds =path.GetBounds();
 		// maxExtent is the larger side. Multiplied by the view scale, it decides how much detail
