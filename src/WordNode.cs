@@ -91,12 +91,12 @@ public sealed class WordNode : PNode {
 	}
 	internal void SetPath(GraphicsPath value) {
 		// The given path is copied into the node's own path, so later changes to value do not
-		// affect the node.
+		// affect the node. An empty value is not added: libgdiplus crashes on adding an empty path.
 		if(path == null){
 			path = new GraphicsPath();
 		}
 		path.Reset();
-		path.AddPath(value,false);
+		if(value.PointCount > 0) path.AddPath(value,false);
 		pathBounds =path.GetBounds();
 		Bounds =path.GetBounds();
 		// maxExtent is the larger side. Multiplied by the view scale, it decides how much detail
