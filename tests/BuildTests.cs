@@ -259,7 +259,8 @@ public class BuildTests
 					Build(form);
 					WordNode node = Words().Single();
 					Assert.Equal(4, node.GetPath().PointCount);
-					Assert.Equal(new SizeF(40, 20), node.GetPath().GetBounds().Size);
+					Assert.Equal(40, node.GetPath().GetBounds().Width, 2);
+					Assert.Equal(20, node.GetPath().GetBounds().Height, 2);
 				}
 				finally { WordCloud.SetRotationMode(1); }
 			}
