@@ -34,4 +34,13 @@ internal sealed class NodeConnectionHighlighter : NodeConnection
 		HighlightUtil.RemoveHighlight(_camera);
 		node.Brush = null;
 	}
+
+	/// <summary>
+	/// The handles hang on the camera, so they are put back on the moved nodes.
+	/// </summary>
+	protected override void MoveSelectedNodes(InputEvent e)
+	{
+		base.MoveSelectedNodes(e);
+		HighlightUtil.RelocateHandles(_camera);
+	}
 }

@@ -206,7 +206,7 @@ public sealed class WordCloud
 
     static void UpdateTooltip (object sender, InputEvent e)
     {
-        if (tooltipsEnabled == true) return;
+        if (tooltipsEnabled == false) return;
 
         PNode picked = e.InputHandler ().HoverTarget ().PickedNode;
         string text = string.Empty;
@@ -874,6 +874,7 @@ public sealed class WordCloud
                 // height.
                 word.Bounds = new RectangleF (originalBounds.X, originalBounds.Y, rotatedBounds.Width, rotatedBounds.Height);
                 word.InvalidatePaint ();
+                HighlightUtil.RelocateHandles (canvas.Camera);
             }
             else
             {

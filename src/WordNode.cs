@@ -183,6 +183,7 @@ public sealed class WordNode : PNode {
     if (!ShouldDrawDetail(paintContext)) {
 			return;
     }
+    base.Paint(paintContext);
     try {
       Graphics graphics = paintContext.Graphics;
       // Below the fill threshold, a filled bounding rectangle stands in for the word shape.

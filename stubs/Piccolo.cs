@@ -200,7 +200,10 @@ namespace UMD.HCIL.Piccolo
 			if (!visible) return;
 			Graphics g = paintContext.Graphics;
 			GraphicsState state = g.Save();
-			lock (matrix) g.MultiplyTransform(matrix);
+			// Set whole: libgdiplus turns the clip the wrong way on MultiplyTransform.
+			Matrix transform = g.Transform;
+			lock (matrix) transform.Multiply(matrix);
+			g.Transform = transform;
 			Paint(paintContext);
 			foreach (PNode child in children.ToArray()) child.FullPaint(paintContext);
 			g.Restore(state);
