@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using UMD.HCIL.Piccolo;
 using Xunit;
@@ -55,8 +54,6 @@ public class BuildTests
 				FrameShape();
 				AddWords("tau", "nu", "chi", "rho", "pi");
 				WordCloud.Entries.Add("w", new Item("wwwwwwwwwwww", 100));
-				// The watermark is one static node: an earlier test's window may still hold it.
-				((PNode)typeof(WordCloud).GetField("watermark", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).RemoveFromParent();
 				int captions = VisibleCaptions(form);
 				form.Build();
 				Assert.True(WordCloud.IsBusy());

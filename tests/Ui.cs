@@ -47,6 +47,9 @@ internal static class Ui
 	/// <summary>Starts the program as Program.Main does, with an empty argument, and shows its window.</summary>
 	public static CloudHostForm StartProgram()
 	{
+		// The program has one window; the tests start many, so the one static watermark is taken
+		// off the window an earlier test left it on.
+		((UMD.HCIL.Piccolo.PNode)typeof(WordCloud).GetField("watermark", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).RemoveFromParent();
 		CloudHostForm form = new CloudHostForm();
 		form.OpenFile(string.Empty);
 		form.Show();
