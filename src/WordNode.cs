@@ -91,7 +91,7 @@ public sealed class WordNode : PNode {
 	}
 	internal void SetPath(GraphicsPath value) {
 		// The given path is copied into the node's own path, so later changes to value do not
-		// affect the node. An empty value is not added: libgdiplus crashes on adding an empty path.
+		// affect the node.
 		if(path == null){
 			path = new GraphicsPath();
 		}
