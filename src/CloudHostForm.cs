@@ -66,13 +66,13 @@ public sealed class CloudHostForm : Form
 	}
 
 	/// <summary>
-	/// Opens and builds an existing cloud file; an empty or missing path opens nothing.
+	/// Opens and builds an existing cloud file; an empty or missing path opens nothing. A file
+	/// that cannot be read is reported in a message box, also at the command-line start.
 	/// </summary>
 	public void OpenFile(string path)
 	{
 		if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
-		WordCloud.LoadFromXml(path);
-		Build();
+		Run(delegate { WordCloud.LoadFromXml(path); Build(); });
 	}
 
 	internal void Build()
