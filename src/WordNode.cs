@@ -96,8 +96,9 @@ public sealed class WordNode : PNode {
 			path = new GraphicsPath();
 		}
 		path.Reset();
-		// Mono's libgdiplus crashes adding a path without points (an empty trial word gives one).
-		if (value.PointCount > 0) path.AddPath(value,false);
+		// Mono's libgdiplus crashes adding a path without points (an empty trial word gives one);
+		// a null path still goes to AddPath, which refuses it.
+		if (value == null || value.PointCount > 0) path.AddPath(value,false);
 		pathBounds =path.GetBounds();
 		Bounds =path.GetBounds();
 		// maxExtent is the larger side. Multiplied by the view scale, it decides how much detail

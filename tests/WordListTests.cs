@@ -15,7 +15,6 @@ internal static class EditWords
 {
 	/// <summary>Texts of the message boxes shown so far; each box is closed as it opens.</summary>
 	public static string Boxes;
-	private static Timer closer;
 
 	public static void Run(string pasted, Action<MainForm> body)
 	{
@@ -23,8 +22,8 @@ internal static class EditWords
 		{
 			using (CloudHostForm host = Ui.StartProgram())
 			{
-				CloseBoxes();
 				WordCloud.LoadFromText(pasted);
+				using (CloseBoxes())
 				using (MainForm form = new MainForm())
 				{
 					form.Show();
@@ -35,11 +34,11 @@ internal static class EditWords
 		});
 	}
 
-	public static void CloseBoxes()
+	/// <summary>Closes message boxes until the returned timer is disposed.</summary>
+	public static Timer CloseBoxes()
 	{
 		Boxes = null;
-		if (closer != null) return;
-		closer = new Timer();
+		Timer closer = new Timer();
 		closer.Interval = 50;
 		closer.Tick += delegate
 		{
@@ -53,6 +52,7 @@ internal static class EditWords
 			}
 		};
 		closer.Start();
+		return closer;
 	}
 
 	public static T Get<T>(MainForm form, string field)
@@ -110,8 +110,8 @@ public class WordListTests
 		Ui.Run(delegate
 		{
 			using (CloudHostForm host = Ui.StartProgram())
+			using (EditWords.CloseBoxes())
 			{
-				EditWords.CloseBoxes();
 				WordCloud.LoadFromText("kiwi_fig_kiwi");
 				string shown = null;
 				int ticks = 0;
