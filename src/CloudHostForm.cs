@@ -25,8 +25,8 @@ public sealed class CloudHostForm : Form
 
 		AddMenu("&File",
 			Item("&Open...", delegate { string path = ColorBlender.SelectFile("Open cloud", "Cloud files|*.*"); if (path.Length > 0) OpenFile(path); }),
-			Item("&Save...", delegate { string path = SaveDialog("Save cloud", "Cloud files|*.*"); if (path.Length > 0) WordCloud.SaveToXml(path); }),
-			Item("Export &SVG...", delegate { string path = SaveDialog("Export SVG", "SVG files|*.svg"); if (path.Length > 0) WordCloud.ExportSvg(path); }),
+			Item("&Save...", delegate { string path = ColorBlender.ShowSaveFileDialog("Cloud files", "Save cloud", "*.*"); if (path.Length > 0) WordCloud.SaveToXml(path); }),
+			Item("Export &SVG...", delegate { string path = ColorBlender.ShowSaveFileDialog("SVG files", "Export SVG", "*.svg"); if (path.Length > 0) WordCloud.ExportSvg(path); }),
 			Item("Export &image...", delegate { ExportImage(); }),
 			Item("&Activate...", delegate { Activate(); }),
 			Item("E&xit", delegate { Close(); }));
@@ -123,16 +123,6 @@ public sealed class CloudHostForm : Form
 			form.ShowDialog(this);
 		}
 		CanvasHelper.CheckLicense(canvas);
-	}
-
-	private string SaveDialog(string title, string filter)
-	{
-		using (SaveFileDialog dialog = new SaveFileDialog())
-		{
-			dialog.Title = title;
-			dialog.Filter = filter;
-			return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : string.Empty;
-		}
 	}
 
 	private bool PickColor(out Color color)
