@@ -149,16 +149,12 @@ namespace UMD.HCIL.Piccolo
 
 		private Matrix GlobalToLocalMatrix()
 		{
-			Matrix m = LocalToGlobalMatrix.MatrixReference;
-			m.Invert();
-			return m;
+			return Inverse(LocalToGlobalMatrix.MatrixReference);
 		}
 
 		public PointF LocalToGlobal(PointF point)
 		{
-			PointF[] points = { point };
-			LocalToGlobalMatrix.MatrixReference.TransformPoints(points);
-			return points[0];
+			return TransformPoint(LocalToGlobalMatrix.MatrixReference, point);
 		}
 
 		public RectangleF LocalToGlobal(RectangleF rect)
@@ -168,16 +164,12 @@ namespace UMD.HCIL.Piccolo
 
 		public PointF GlobalToLocal(PointF point)
 		{
-			PointF[] points = { point };
-			GlobalToLocalMatrix().TransformPoints(points);
-			return points[0];
+			return TransformPoint(GlobalToLocalMatrix(), point);
 		}
 
 		public SizeF GlobalToLocal(SizeF size)
 		{
-			PointF[] vectors = { new PointF(size.Width, size.Height) };
-			GlobalToLocalMatrix().TransformVectors(vectors);
-			return new SizeF(vectors[0]);
+			return TransformSize(GlobalToLocalMatrix(), size);
 		}
 
 		public RectangleF GlobalToLocal(RectangleF rect)
@@ -188,11 +180,28 @@ namespace UMD.HCIL.Piccolo
 		/// <summary>Maps a point of the parent's coordinates into this node's.</summary>
 		internal PointF ParentToLocal(PointF point)
 		{
-			Matrix inverse = matrix.Clone();
+			return TransformPoint(Inverse(matrix), point);
+		}
+
+		internal static Matrix Inverse(Matrix m)
+		{
+			Matrix inverse = m.Clone();
 			inverse.Invert();
+			return inverse;
+		}
+
+		internal static PointF TransformPoint(Matrix m, PointF point)
+		{
 			PointF[] points = { point };
-			inverse.TransformPoints(points);
+			m.TransformPoints(points);
 			return points[0];
+		}
+
+		internal static SizeF TransformSize(Matrix m, SizeF size)
+		{
+			PointF[] vectors = { new PointF(size.Width, size.Height) };
+			m.TransformVectors(vectors);
+			return new SizeF(vectors[0]);
 		}
 
 		internal virtual void FullPaint(PaintContext paintContext)
@@ -416,16 +425,12 @@ namespace UMD.HCIL.Piccolo
 
 		public PointF LocalToView(PointF point)
 		{
-			PointF[] points = { point };
-			Inverse().TransformPoints(points);
-			return points[0];
+			return TransformPoint(Inverse(viewMatrix), point);
 		}
 
 		public SizeF LocalToView(SizeF size)
 		{
-			PointF[] vectors = { new PointF(size.Width, size.Height) };
-			Inverse().TransformVectors(vectors);
-			return new SizeF(vectors[0]);
+			return TransformSize(Inverse(viewMatrix), size);
 		}
 
 		public RectangleF LocalToView(RectangleF rect)
@@ -436,16 +441,7 @@ namespace UMD.HCIL.Piccolo
 
 		public PointF ViewToLocal(PointF point)
 		{
-			PointF[] points = { point };
-			viewMatrix.TransformPoints(points);
-			return points[0];
-		}
-
-		private Matrix Inverse()
-		{
-			Matrix inverse = viewMatrix.Clone();
-			inverse.Invert();
-			return inverse;
+			return TransformPoint(viewMatrix, point);
 		}
 
 		/// <summary>Scales the view about the given point of view coordinates, which stays in place.</summary>
