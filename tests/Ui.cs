@@ -14,6 +14,9 @@ internal static class Ui
 
 	static Ui()
 	{
+		// Mono's file dialog opens in the folder it kept from an earlier run, and when that folder is
+		// gone it asks again and again for its fallback Desktop folder: forget it, so it starts here.
+		typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("RemoveClassValue").Invoke(null, new object[] { "FileDialog", "LastFolder" });
 		Thread thread = new Thread(delegate () { foreach (Action a in work.GetConsumingEnumerable()) a(); });
 		thread.IsBackground = true;
 		thread.SetApartmentState(ApartmentState.STA);
