@@ -27,8 +27,8 @@ internal static class HighlightUtil
 		handle.AddPositionDraggedListener(delegate { node.StartResizeBounds(); });
 		handle.AddSizeDraggedListener(delegate(object sender, SizeF size, InputEvent e)
 		{
-			// The handle lies on the camera, so its distance is turned into the node's coordinates.
-			SizeF delta = node.GlobalToLocal(camera.LocalToView(size));
+			// The handle lies on the camera; the event gives the drag distance in the node's coordinates.
+			SizeF delta = e.LocalOffset(node);
 			RectangleF b = node.Bounds;
 			Direction side = locator.GetSide();
 			if (side == Direction.West || side == Direction.NorthWest || side == Direction.SouthWest)

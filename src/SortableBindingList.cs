@@ -140,7 +140,7 @@ internal sealed class SortableBindingList<T> : IBindingList, ITypedList
 	{
 		get
 		{
-			return _views[index].Key.GetView().Object;
+			return GetObjectView(index).Object;
 		}
 	}
 

@@ -992,7 +992,7 @@ public sealed class WordCloud
                 writer.WriteEndDocument ();
             }
 
-            // The XML is stored through BinaryCodec, and LoadFromXml reverses it with ayr. Both
+            // The XML is stored through BinaryCodec, and LoadFromXml reverses it with Decode. Both
             // methods must change together.
             File.WriteAllBytes (path, BinaryCodec.Encode (builder.ToString ()));
         }
