@@ -147,7 +147,7 @@ public sealed class OptionsForm : Form
     {
         try
         {
-            // Throws when no item is selected. The exception propagates before Hide, so the dialog
+            // Throws when no item is selected. The exception propagates before Close, so the dialog
             // stays up.
             m_Format = comboBox1.SelectedItem.ToString().ToLowerInvariant();
             // Rebuilds the MIME type from the lowercase name; png gives image/png.
@@ -158,7 +158,7 @@ public sealed class OptionsForm : Form
         {
             throw;
         }
-        // Hiding does not dispose the form, so the getters stay readable afterwards.
-        Hide();
+        // Closing a form shown with ShowDialog does not dispose it, so the getters stay readable afterwards.
+        Close();
     }
 }

@@ -531,12 +531,12 @@ internal class NodeConnection : DragListenerBase {
     public override void OnKeyDown(object sender, InputEvent e) {
         base.OnKeyDown(sender, e);
         if (e.KeyCode() == System.Windows.Forms.Keys.Delete && deleteKeyActive) {
-            // The selection is cleared directly, so OnNodeRemoved and the selection event do not
-            // fire for deleted nodes.
+            // The selection is cleared through ClearSelection, so OnNodeRemoved and the selection
+            // event fire for deleted nodes.
             foreach (UMD.HCIL.Piccolo.PNode node in selection.Keys) {
                 node.RemoveFromParent();
             }
-            selection.Clear();
+            ClearSelection();
         }
     }
     public virtual bool IsDeletable() => deleteKeyActive;

@@ -215,6 +215,7 @@ public class FileTests
 				// fails on the missing encoder.
 				Assert.Equal(new[] { "Object reference not set to an instance of an object" }, messages);
 				Assert.False(File.Exists(path));
+				Assert.True(form.Enabled);
 			}
 		});
 	}

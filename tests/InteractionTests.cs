@@ -317,7 +317,7 @@ public class InteractionTests
 	}
 
 	[Fact]
-	public void DeleteRemovesTheSelectedWords()
+	public void DeleteRemovesTheSelectedWordsWithTheirHandlesAndFill()
 	{
 		Ui.Run(delegate
 		{
@@ -330,6 +330,8 @@ public class InteractionTests
 				Assert.Null(alpha.Parent);
 				Assert.Same(form.Canvas.Layer, beta.Parent);
 				Assert.Null(WordCloud.GetFirstSelected());
+				Assert.Empty(Handles(form.Canvas));
+				Assert.Null(alpha.Brush);
 			}
 		});
 	}
