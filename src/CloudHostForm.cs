@@ -58,8 +58,6 @@ public sealed class CloudHostForm : Form
 			Item("Rotate selected &word", delegate { WordCloud.RotateSingleWord(); }));
 
 		WordCloud.Initialize(canvas, this);
-		// The cloud starts with an empty angle list; the rotation mode fills it.
-		WordCloud.SetRotationMode(WordCloud.RotationMode());
 	}
 
 	internal PCanvas Canvas

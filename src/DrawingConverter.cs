@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Media;
 using System.Text;
 using System.Web;
@@ -206,11 +207,12 @@ internal sealed class DrawingConverter
                 pen.Alignment = (PenAlignment)int.Parse(sArray[9]);
                 pen.LineJoin = (LineJoin)int.Parse(sArray[10]);
                 pen.MiterLimit = float.Parse(sArray[11]);
-                pen.Transform = ParseMatrix(sArray[12]);
+                using (System.Drawing.Drawing2D.Matrix transform = ParseMatrix(sArray[12])) pen.Transform = transform;
             }
         }
         catch (Exception)
         {
+            if (pen != null) pen.Dispose();
             pen = null;
         }
 
@@ -290,12 +292,14 @@ internal sealed class DrawingConverter
                 // a parse error, gives the identity matrix, never null.
                 if (fValues.Length == 6)
                 {
+                    mr.Dispose();
                     mr = new System.Drawing.Drawing2D.Matrix(fValues[0], fValues[1], fValues[2], fValues[3], fValues[4], fValues[5]);
                 }
             }
         }
         catch (System.Exception ex)
         {
+            mr.Dispose();
             mr = new System.Drawing.Drawing2D.Matrix();
         }
 
@@ -446,7 +450,9 @@ internal sealed class DrawingConverter
                     // Only family and size are read. Style is not part of the format. The
                     // Font(string, float) size is in points, matching the SizeInPoints written by
                     // FormatFont.
-                    fF = new System.Drawing.Font(strArr[0], float.Parse(strArr[1]));
+                    System.Drawing.Font parsed = new System.Drawing.Font(strArr[0], float.Parse(strArr[1]));
+                    fF.Dispose();
+                    fF = parsed;
                 }
                 catch (System.Exception ex) { }
             }
@@ -509,7 +515,7 @@ internal sealed class DrawingConverter
             serialize += (int)Pen.Alignment + StringTable.GetString(-123675549);
             serialize += (int)Pen.LineJoin + StringTable.GetString(-123675549);
             serialize += Pen.MiterLimit + StringTable.GetString(-123675549);
-            serialize += FormatMatrix(Pen.Transform) + StringTable.GetString(-123675549);
+            using (System.Drawing.Drawing2D.Matrix transform = Pen.Transform) serialize += FormatMatrix(transform) + StringTable.GetString(-123675549);
         }
 
         return serialize;
@@ -741,7 +747,7 @@ internal sealed class DrawingConverter
 
         // The colour goes through ColorToName, so its alpha is not part of this value.
         xml = xml.Replace(StringTable.GetString(-123675109), ColorToName(Pen.Color));
-        xml = xml.Replace(StringTable.GetString(-123675114), Pen.Width.ToString());
+        xml = xml.Replace(StringTable.GetString(-123675114), Pen.Width.ToString(CultureInfo.InvariantCulture));
 
         return xml;
     }
@@ -757,7 +763,7 @@ internal sealed class DrawingConverter
         xml = xml.Replace(StringTable.GetString(-123675109), ColorToName(SolidBrush.Color));
         // Alpha becomes a fraction of 255. For example, A = 128 gives about 0.502 and A = 255
         // gives 1.
-        string alpha = string.Format(StringTable.GetString(-123675043), SolidBrush.Color.A / (float)255);
+        string alpha = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(-123675043), SolidBrush.Color.A / (float)255);
         xml = xml.Replace(StringTable.GetString(-123675061), alpha);
 
         return xml;
@@ -798,7 +804,7 @@ internal sealed class DrawingConverter
                 // return to it.
                 if (pData.Types[i] == 0) // new subPath
                 {
-                    sb.AppendLine(StringTable.GetString(-123674972) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y);
+                    sb.AppendLine(StringTable.GetString(-123674972) + pData.Points[i].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i].Y.ToString(CultureInfo.InvariantCulture));
                     firstPoint = pData.Points[i];
                 }
 
@@ -807,16 +813,16 @@ internal sealed class DrawingConverter
                 // all three.
                 if ((pData.Types[i] & 3) == 3) // Bezier
                 {
-                    sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y + StringTable.GetString(-123675541) + pData.Points[i + 1].X + StringTable.GetString(-123675533) + pData.Points[i + 1].Y + StringTable.GetString(-123675541) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y);
+                    sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i].Y.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675541) + pData.Points[i + 1].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i + 1].Y.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675541) + pData.Points[i + 2].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i + 2].Y.ToString(CultureInfo.InvariantCulture));
                     // The close flag (128) on the curve's last point adds a degenerate curve back
                     // to the figure's start point.
                     if ((pData.Types[i + 2] & 128) == 128) // last closed subpath
                     {
-                        sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y + StringTable.GetString(-123675541) + pData.Points[i + 2].X + StringTable.GetString(-123675533) + pData.Points[i + 2].Y + StringTable.GetString(-123675541) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674979) + pData.Points[i + 2].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i + 2].Y.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675541) + pData.Points[i + 2].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i + 2].Y.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675541) + firstPoint.X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + firstPoint.Y.ToString(CultureInfo.InvariantCulture));
                     }
                     if ((pData.Types[i] & 128) == 128) // close this
                     {
-                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + firstPoint.Y.ToString(CultureInfo.InvariantCulture));
                     }
                     i += 2;
                 }
@@ -825,10 +831,10 @@ internal sealed class DrawingConverter
                 // rather than 1, so no extra line point is written for it.
                 if (isVisible(pData.Types[i]))
                 {
-                    sb.AppendLine(StringTable.GetString(-123674986) + pData.Points[i].X + StringTable.GetString(-123675533) + pData.Points[i].Y);
+                    sb.AppendLine(StringTable.GetString(-123674986) + pData.Points[i].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i].Y.ToString(CultureInfo.InvariantCulture));
                     if ((pData.Types[i] & 128) == 128) // close this
                     {
-                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X + StringTable.GetString(-123675533) + firstPoint.Y);
+                        sb.AppendLine(StringTable.GetString(-123674986) + firstPoint.X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + firstPoint.Y.ToString(CultureInfo.InvariantCulture));
                     }
                 }
             }
@@ -915,7 +921,7 @@ internal sealed class DrawingConverter
         {
             string error = string.Format(StringTable.GetString(-123674884), quality);
             // Create the ArgumentOutOfRangeException exception.
-            throw new ArgumentOutOfRangeException(error);
+            throw new ArgumentOutOfRangeException("quality", error);
         }
 
         // The int quality is widened to long by the EncoderParameter constructor.

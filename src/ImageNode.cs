@@ -17,10 +17,12 @@ public sealed class ImageNode :PNode{
 		// A null uri leaves the node with no image and its bounds unchanged. Otherwise the
 		// download blocks the caller.
 		if (uri != null) {
-			WebClient client = new WebClient();
-			Stream stream = client.OpenRead(uri.AbsoluteUri);
-			SetImage(new Bitmap(stream));
-			stream.Close();
+			// The bitmap is copied, because a bitmap read from a stream needs that stream for as
+			// long as it lives; the stream and the client are closed however the read ends.
+			using (WebClient client = new WebClient())
+			using (Stream stream = client.OpenRead(uri.AbsoluteUri))
+			using (Bitmap bitmap = new Bitmap(stream))
+				SetImage(new Bitmap(bitmap));
 		}
 	}
 

@@ -37,17 +37,17 @@ internal sealed class OdbcDatabase
 			if (_conn != null)
 			{
 				_conn.Close();
-				_conn = null;
 			}
 		}
 		catch (Exception) { }
+		_conn = null;
 		OpenDBConnection();
 	}
 
 	#region DBMS commands
 
 	/// <summary>
-	/// Returns silently without running anything when no connection can be opened; a failure inside
+	/// Returns silently without running anything while no connection string is set; a failure inside
 	/// the command rolls back and rethrows the original exception.
 	/// </summary>
 	internal void ExecuteCommand(string sql)
@@ -190,8 +190,8 @@ internal sealed class OdbcDatabase
 	}
 
 	/// <summary>
-	/// Returns 0 when no connection opens, when the scalar is null, or when its text does not parse
-	/// as an int, so 0 cannot be told apart from a real zero.
+	/// Returns 0 when no connection string is set, when the scalar is null, or when its text does not
+	/// parse as an int, so 0 cannot be told apart from a real zero.
 	/// </summary>
 	internal int QueryInt(string sql)
 	{
@@ -266,7 +266,7 @@ internal sealed class OdbcDatabase
 	}
 
 	/// <summary>
-	/// Returns an empty table, not null, when no connection opens. The fill runs without a
+	/// Returns an empty table, not null, when no connection string is set. The fill runs without a
 	/// transaction.
 	/// </summary>
 	internal DataTable QueryTable(string sql) 
@@ -404,8 +404,8 @@ internal sealed class OdbcDatabase
 	}
 
 	/// <summary>
-	/// Creates the shared connection lazily and reopens it whenever it is not Open. Every failure
-	/// reports false instead of throwing.
+	/// Creates the shared connection lazily and reopens it whenever it is not Open. Reports false
+	/// only while no connection string is set; a failure to open is thrown to the caller.
 	/// </summary>
 	private bool OpenDBConnection()
 	{
@@ -425,6 +425,8 @@ internal sealed class OdbcDatabase
 			{
 				if (_conn.State != ConnectionState.Open)
 				{
+					// A broken connection opens again only after Close.
+					_conn.Close();
 					_conn.Open();
 				}
 				retVal = true;
@@ -432,7 +434,7 @@ internal sealed class OdbcDatabase
 		}
 		catch (Exception) 
 		{
-			retVal = false;
+			throw;
 		}
 		return retVal;
 	}

@@ -46,6 +46,7 @@ public sealed class WordCloud
     static PCanvas canvas = null;
     static bool tooltipsEnabled = false;
     static bool isBusy = false;
+    static SynchronizationContext layoutContext = null;
     static PNodeList selectableNodes = null;
     static PlacementEngine placementEngine = null;
 
@@ -171,6 +172,7 @@ public sealed class WordCloud
         SetMaxWordCount (200);
         wordFont = new Font (StringTable.GetString (-123679238), 30.0f);
         RotationAngles = new List<float> ();
+        UpdateRotationAngles ();
         Entries = new Dictionary <string, Item> ();
     }
 
@@ -558,6 +560,7 @@ public sealed class WordCloud
 
             Bitmap bitmap = (Bitmap) Bitmap.FromFile (path, true);
             GraphicsPath outline = ImageOutliner.TraceOutline (bitmap);
+            bitmap.Dispose ();
             // An image shape gets the current largest weight, so it sizes like the heaviest word.
             // With no entries this is float.MinValue.
             float weight = GetMaxWeight ();
@@ -745,6 +748,7 @@ public sealed class WordCloud
             ZoomToFit ();
             BackgroundWorker worker = new BackgroundWorker ();
             worker.WorkerReportsProgress = true;
+            layoutContext = SynchronizationContext.Current;
             worker.DoWork += new DoWorkEventHandler (OnLayoutWork);
             worker.ProgressChanged += new ProgressChangedEventHandler (OnLayoutProgress);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler (OnLayoutCompleted);
@@ -820,9 +824,9 @@ public sealed class WordCloud
             {
                 // Each node starts this pass at -1. OnLayoutProgress sets it to 0 only for nodes
                 // the engine placed. OnLayoutCompleted stacks the nodes still below zero beside
-                // the shape, and ExportSvg writes only nodes at 0.
-                node.SetGroupId (-1);
-                node.SetOffset (0f, 0f);
+                // the shape, and ExportSvg writes only nodes at 0. The shown node is reset on the
+                // UI thread, which paints and animates it.
+                layoutContext.Send (delegate { node.SetGroupId (-1); node.SetOffset (0f, 0f); }, null);
                 // When placement fails, the node keeps -1 and no progress is reported for it.
                 if (placementEngine.TryPlace (node, out position))
                 {
@@ -849,7 +853,7 @@ public sealed class WordCloud
 
         try
         {
-            if ((highlighter.GetSelectedNodeList () != null) && (highlighter.GetSelectedNodeList ().Count == 1))
+            if ((highlighter.GetSelectedNodeList () != null) && (highlighter.GetSelectedNodeList ().Count == 1) && (highlighter.GetSelectedNodeList ()[0] is WordNode))
             {
                 if (highlighter.GetSelectedNodeList ()[0] is WordNode) word = (WordNode) highlighter.GetSelectedNodeList ()[0];
                 // The cloned path is rotated, so the node's current path stays unchanged until the
@@ -904,11 +908,11 @@ public sealed class WordCloud
             // The cloud is scaled to fit a 1024 by 661 area, keeping its aspect ratio. For bounds
             // of 4500 by 3000 the factors are 0.2276 and 0.2203, so 0.2203 is used.
             float scale = Math.Min (1024/bounds.Width, 661/bounds.Height);
-            fragment = fragment.Replace (StringTable.GetString (-123695550), scale.ToString ());
+            fragment = fragment.Replace (StringTable.GetString (-123695550), scale.ToString (CultureInfo.InvariantCulture));
             // The translation moves the scaled bounds' left edge to x = 10, leaving a 10-unit
             // margin. The next line does the same for the top edge.
-            fragment = fragment.Replace (StringTable.GetString (-123695425), ((-scale*bounds.X) + 10).ToString ());
-            fragment = fragment.Replace (StringTable.GetString (-123695441), ((-scale*bounds.Y) + 10).ToString ());
+            fragment = fragment.Replace (StringTable.GetString (-123695425), ((-scale*bounds.X) + 10).ToString (CultureInfo.InvariantCulture));
+            fragment = fragment.Replace (StringTable.GetString (-123695441), ((-scale*bounds.Y) + 10).ToString (CultureInfo.InvariantCulture));
             svg.AppendLine (fragment);
             foreach (PNode child in canvas.Layer.ChildrenReference)
             {

@@ -141,6 +141,7 @@ public sealed class WordNode : PNode {
 				}
 			}
 		}
+		region.Dispose();
 	}
 
 	// Methods

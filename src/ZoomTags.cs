@@ -28,6 +28,7 @@ public sealed class PlacementEngine {
         // Bounds XOR shape leaves the part of the bounding box outside the outline, so the cells
         // marked true here are the ones no word may cover.
         outsideRegion.Xor(shape);
+        shape.Dispose();
         for (int x = 0; x < gridWidth; x++) {
             for (int y = 0; y < gridHeight; y++) {
                 grid.Cells[x][y] = false;

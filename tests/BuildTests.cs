@@ -94,6 +94,12 @@ public class BuildTests
 				}
 				CaptionNode watermark = form.Canvas.Layer.ChildrenReference.OfType<CaptionNode>().Single();
 				Assert.Equal(shape.Bottom + shape.Height * .01f, watermark.Bounds.Y, 2);
+
+				// A second build changes the shown words only on the UI thread, which paints them.
+				form.Build();
+				System.Threading.Thread.Sleep(1000);
+				Assert.Equal(5, Words().Count(n => n.GetGroupId() == 0));
+				Finish(form);
 			}
 		});
 	}

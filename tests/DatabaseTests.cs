@@ -34,12 +34,12 @@ public class DatabaseTests
 	}
 
 	/// <summary>Load from database in the dialog: the grid's rows, "|", the message boxes, "|".</summary>
-	private static string Load(string query)
+	private static string Load(string query, string connection = null)
 	{
 		string shown = null;
 		EditWords.Run("seed", form =>
 		{
-			EditWords.Get<TextBox>(form, "connectionTextBox").Text = Conn;
+			EditWords.Get<TextBox>(form, "connectionTextBox").Text = connection ?? Conn;
 			EditWords.Get<TextBox>(form, "queryTextBox").Text = query;
 			EditWords.Click(form, "loadDatabaseButton");
 			shown = EditWords.Rows(form) + "|" + EditWords.Boxes + "|";
@@ -57,9 +57,10 @@ public class DatabaseTests
 	[InlineData("SELECT nosuch FROM edit_words", "seed:1:|ERROR [42703]")]
 	[InlineData("SELECT word, note FROM edit_words", "seed:1:|_-123695323|")]
 	[InlineData("SELECT word FROM edit_words WHERE false", "seed:1:||")]
-	public void LoadFromDatabase_Failing_KeepsTheGrid(string query, string shown)
+	[InlineData("SELECT word FROM edit_words", "seed:1:|ERROR [08001]", NoServer)]
+	public void LoadFromDatabase_Failing_KeepsTheGrid(string query, string shown, string connection = null)
 	{
-		Assert.StartsWith(shown, Load(query));
+		Assert.StartsWith(shown, Load(query, connection));
 	}
 
 	[Theory]
@@ -88,17 +89,24 @@ public class DatabaseTests
 		Assert.Throws<InvalidCastException>(() => db.QueryBytes("SELECT word FROM edit_words"));
 	}
 
-	[Theory]
-	[InlineData("")]
-	[InlineData(NoServer)]
-	public void WithoutConnection_TheSharedFormsGiveDefaults(string connection)
+	[Fact]
+	public void WithoutConnectionString_TheSharedFormsGiveDefaults()
 	{
-		db.ResetConnection(connection);
+		db.ResetConnection("");
 		db.ExecuteCommand("DROP TABLE edit_words");
 		Assert.Equal(0, db.QueryInt("SELECT count(*) FROM edit_words"));
 		Assert.Equal("", db.QueryString("SELECT word FROM edit_words"));
 		Assert.Equal(0, db.QueryTable("SELECT word FROM edit_words").Rows.Count);
 		Assert.Null(db.QueryBytes("SELECT data FROM edit_words"));
+		db.ResetConnection(Conn);
+		Assert.Equal(3, db.QueryInt("SELECT count(*) FROM edit_words"));
+	}
+
+	[Fact]
+	public void UnreachableServer_TheSharedFormsReportIt()
+	{
+		Assert.Contains("Connection refused", Assert.Throws<OdbcException>(() => db.ResetConnection(NoServer)).Message);
+		Assert.Contains("Connection refused", Assert.Throws<OdbcException>(() => db.ExecuteCommand("DROP TABLE edit_words")).Message);
 		db.ResetConnection(Conn);
 		Assert.Equal(3, db.QueryInt("SELECT count(*) FROM edit_words"));
 	}

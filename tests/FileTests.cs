@@ -175,11 +175,15 @@ public class FileTests
 		return node;
 	}
 
-	[Fact]
-	public void ExportSvgWritesPlacedWordsInLayerCoordinates()
+	[Theory]
+	[InlineData("")]
+	[InlineData("de-DE")]
+	public void ExportSvgWritesPlacedWordsInLayerCoordinates(string culture)
 	{
 		Ui.Run(delegate
 		{
+			System.Globalization.CultureInfo was = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
 			using (CloudHostForm form = Ui.StartProgram())
 			{
 				Word(0, 1000.5f, 2000.25f);
@@ -192,6 +196,7 @@ public class FileTests
 				Assert.Contains("2020.75", svg);
 				Assert.DoesNotContain("3000.75", svg);
 			}
+			System.Threading.Thread.CurrentThread.CurrentCulture = was;
 		});
 	}
 
