@@ -855,7 +855,7 @@ public sealed class WordCloud
         {
             if ((highlighter.GetSelectedNodeList () != null) && (highlighter.GetSelectedNodeList ().Count == 1) && (highlighter.GetSelectedNodeList ()[0] is WordNode))
             {
-                if (highlighter.GetSelectedNodeList ()[0] is WordNode) word = (WordNode) highlighter.GetSelectedNodeList ()[0];
+                word = (WordNode) highlighter.GetSelectedNodeList ()[0];
                 // The cloned path is rotated, so the node's current path stays unchanged until the
                 // result is assigned.
                 GraphicsPath path = (GraphicsPath) word.GetPath ().Clone ();
