@@ -184,19 +184,23 @@ public class FileTests
 		{
 			System.Globalization.CultureInfo was = System.Threading.Thread.CurrentThread.CurrentCulture;
 			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
-			using (CloudHostForm form = Ui.StartProgram())
+			try
 			{
-				Word(0, 1000.5f, 2000.25f);
-				Word(-1, 3000.5f, 0);
-				string path = TempPath(".svg");
-				Click(form, "Export SVG...", path);
-				string svg = File.ReadAllText(path);
-				Assert.StartsWith(DrawingConverter.BuildHeader(), svg);
-				Assert.Contains("1000.75", svg);
-				Assert.Contains("2020.75", svg);
-				Assert.DoesNotContain("3000.75", svg);
+				using (CloudHostForm form = Ui.StartProgram())
+				{
+					Word(0, 1000.5f, 2000.25f);
+					Word(-1, 3000.5f, 0);
+					string path = TempPath(".svg");
+					Click(form, "Export SVG...", path);
+					string svg = File.ReadAllText(path);
+					Assert.StartsWith(DrawingConverter.BuildHeader(), svg);
+					Assert.Contains("1000.75", svg);
+					Assert.Contains("2020.75", svg);
+					Assert.DoesNotContain("3000.75", svg);
+				}
 			}
-			System.Threading.Thread.CurrentThread.CurrentCulture = was;
+			// The UI thread serves every test, so its culture goes back even when an assertion fails.
+			finally { System.Threading.Thread.CurrentThread.CurrentCulture = was; }
 		});
 	}
 
