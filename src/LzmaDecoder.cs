@@ -4,7 +4,7 @@ using System.IO;
 /// <summary>
 /// LZMA decoder for standard .lzma streams: 5 property bytes, an 8-byte uncompressed size (all
 /// ones when unknown, then an end marker closes the data) and the range-coded data. Output goes
-/// through SlidingWindow2, which also serves as the dictionary.
+/// through OutputWindow, which also serves as the dictionary.
 /// </summary>
 internal sealed class LzmaDecoder : LzmaCoder
 {
@@ -12,7 +12,7 @@ internal sealed class LzmaDecoder : LzmaCoder
 
     private const uint TopValue = 1u << 24;
 
-    private readonly SlidingWindow2 window = new SlidingWindow2();
+    private readonly OutputWindow window = new OutputWindow();
 
     private Stream input;
 

@@ -223,7 +223,7 @@ sealed class DragInputListener : DragListenerBase
 	}
 }
 
-sealed class HoverInputListener : HoverInputListener2
+sealed class HoverInputListener : BasicInputListener
 {
 	LocatorHandle parentNode;
 	

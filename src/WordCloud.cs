@@ -19,7 +19,7 @@ using UMD.HCIL.Piccolo.Util;
 public sealed class WordCloud
 {
     static CaptionNode tooltip = null;
-    static HoverInputListener2 hoverListener = null;
+    static BasicInputListener hoverListener = null;
     static NodeConnectionHighlighter highlighter = null;
     internal static WordNode CloudRoot = null;
     public static int PlacedCount = 0;
@@ -236,7 +236,7 @@ public sealed class WordCloud
 
     static void CreateTooltip ()
     {
-        hoverListener = new HoverInputListener2 ();
+        hoverListener = new BasicInputListener ();
         hoverListener.PointerMove = new PointerMoveHandler (OnPointerMove);
         hoverListener.PointerExit = new PointerExitHandler (OnPointerExit);
         canvas.Camera.AddInputEventListener (hoverListener);

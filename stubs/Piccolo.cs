@@ -41,7 +41,7 @@ namespace UMD.HCIL.Piccolo
 		private readonly Matrix matrix = new Matrix();
 		private PNode parent;
 		private readonly PNodeList children = new PNodeList();
-		private readonly List<HoverInputListener2> listeners = new List<HoverInputListener2>();
+		private readonly List<BasicInputListener> listeners = new List<BasicInputListener>();
 		private Brush brush;
 		private bool visible = true;
 		private EventHandlerList handlers;
@@ -334,12 +334,12 @@ namespace UMD.HCIL.Piccolo
 			if (handler != null) handler(this, new PairEventArgs(oldValue, newValue));
 		}
 
-		public void AddInputEventListener(HoverInputListener2 listener)
+		public void AddInputEventListener(BasicInputListener listener)
 		{
 			if (!listeners.Contains(listener)) listeners.Add(listener);
 		}
 
-		public void RemoveInputEventListener(HoverInputListener2 listener)
+		public void RemoveInputEventListener(BasicInputListener listener)
 		{
 			listeners.Remove(listener);
 		}
@@ -347,7 +347,7 @@ namespace UMD.HCIL.Piccolo
 		/// <summary>Hands the event to each of this node's listeners.</summary>
 		protected void FireInputEvent(InputEvent e)
 		{
-			foreach (HoverInputListener2 listener in listeners.ToArray()) listener.ProcessEvent(this, e);
+			foreach (BasicInputListener listener in listeners.ToArray()) listener.ProcessEvent(this, e);
 		}
 
 		public virtual void OnKeyDown(InputEvent e) { FireInputEvent(e); }
@@ -558,8 +558,8 @@ namespace UMD.HCIL.Piccolo
 		public PPanEventHandler PanEventHandler { get; private set; }
 		public PZoomEventHandler ZoomEventHandler { get; private set; }
 
-		public void AddInputEventListener(HoverInputListener2 listener) { camera.AddInputEventListener(listener); }
-		public void RemoveInputEventListener(HoverInputListener2 listener) { camera.RemoveInputEventListener(listener); }
+		public void AddInputEventListener(BasicInputListener listener) { camera.AddInputEventListener(listener); }
+		public void RemoveInputEventListener(BasicInputListener listener) { camera.RemoveInputEventListener(listener); }
 
 		public void PushCursor(Cursor cursor)
 		{

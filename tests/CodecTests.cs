@@ -209,10 +209,10 @@ public class CoderPartsTests
     }
 
     [Fact]
-    public void SlidingWindow2CopiesOverlappingMatchesAcrossWrap()
+    public void OutputWindowCopiesOverlappingMatchesAcrossWrap()
     {
         MemoryStream stream = new MemoryStream();
-        SlidingWindow2 window = new SlidingWindow2();
+        OutputWindow window = new OutputWindow();
         window.SetWindowSize(8);
         window.Attach(stream, false);
         window.PutByte((byte)'a');

@@ -15,7 +15,7 @@ using Xunit;
 public class InputTests
 {
 	/// <summary>Notes each event a node hands it as "Kind" or, with a probe, "Kind:result".</summary>
-	sealed class Recorder : HoverInputListener2
+	sealed class Recorder : BasicInputListener
 	{
 		public readonly List<string> Seen = new List<string>();
 		public Func<InputEvent, string> Probe;

@@ -7,7 +7,7 @@ using System.Text;
 /// method of its kind. Pointer moves and pointer leaves are also passed to PointerMove and
 /// PointerExit.
 /// </summary>
-public class HoverInputListener2
+public class BasicInputListener
 {
 	public PointerMoveHandler PointerMove;
 	public PointerExitHandler PointerExit;
@@ -71,7 +71,7 @@ public class HoverInputListener2
 /// A press-drag-release sequence: OnStartDrag on the press, OnDrag on each move, OnEndDrag on
 /// the release, and a drag activity that steps while the drag lasts.
 /// </summary>
-public class DragListenerBase : HoverInputListener2
+public class DragListenerBase : BasicInputListener
 {
 	public AcceptsEventDelegate AcceptsEvent;
 	private bool dragging;
