@@ -12,7 +12,7 @@ internal static class ColorBlender
 	/// Blends each ARGB channel linearly: t = 0 gives a, t = 1 gives b. Channels are rounded and
 	/// kept within 0..255, so a t outside 0..1 clamps instead of wrapping.
 	/// </summary>
-	public static Color Blander(float t, Color a, Color b)
+	public static Color Blend(float t, Color a, Color b)
 	{
 		return Color.FromArgb(
 			BlendChannel(t, a.A, b.A),

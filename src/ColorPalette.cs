@@ -16,17 +16,17 @@ public sealed class ColorPalette
 	static PCanvas _theCanvas = null;
 	public static SolidBrush DefaultBrush = new SolidBrush(Color.Black);
 	public static Pen DefaultPen = new Pen(Color.Black);
-	static Color cBackColor = Color.LightGray;
-	static Color cForeColor = Color.Black;
-	static SolidBrush cEmptyBrush = new SolidBrush(Color.FromArgb(240, 240, 240));
-	static Pen cEmptyPen = new Pen(Color.FromArgb(240, 240, 240));
-	static bool cForeImageChanged = false;
-	static bool cBackImageChanged = false;
-	static bool cColorSyncChanged = false;
+	static Color cGradientStart = Color.LightGray;
+	static Color cGradientEnd = Color.Black;
+	static SolidBrush cBackgroundBrush = new SolidBrush(Color.FromArgb(240, 240, 240));
+	static Pen cBackgroundPen = new Pen(Color.FromArgb(240, 240, 240));
+	static bool cShowLayer = false;
+	static bool cShowHighlight = false;
+	static bool cRainbow = false;
 	
 	public static Color GetGradientStart()
 	{
-		return cBackColor;
+		return cGradientStart;
 	}
 	/// <summary>
 	/// Choosing a gradient end turns the rainbow mode off and replaces all six colours with the
@@ -34,58 +34,58 @@ public sealed class ColorPalette
 	/// </summary>
 	public static void SetGradientStart(Color value)
 	{
-		cBackColor = value;
-		cColorSyncChanged = false;
-		SetUpGradeColor();
+		cGradientStart = value;
+		cRainbow = false;
+		SetGradientColors();
 	}
 	public static Color GetGradientEnd()
 	{
-		return cForeColor;
+		return cGradientEnd;
 	}
 	public static void SetGradientEnd(Color value)
 	{
-		cForeColor = value;
-		cColorSyncChanged = false;
-		SetUpGradeColor();
+		cGradientEnd = value;
+		cRainbow = false;
+		SetGradientColors();
 	}
 	public static SolidBrush GetBackgroundBrush()
 	{
-		return cEmptyBrush;
+		return cBackgroundBrush;
 	}
 	public static Pen GetBackgroundPen()
 	{
-		return cEmptyPen;
+		return cBackgroundPen;
 	}
 
 	public static bool GetShowLayer()
 	{
-		return cForeImageChanged;
+		return cShowLayer;
 	}
 	/// <summary>
 	/// Needs Initialize to have run first, since it repaints through the stored canvas.
 	/// </summary>
 	public static void SetShowLayer(bool value)
 	{
-		cForeImageChanged = value;
+		cShowLayer = value;
 		_theCanvas.Layer.InvalidatePaint();
 	}
 	public static bool GetRainbow()
 	{
-		return cColorSyncChanged;
+		return cRainbow;
 	}
 	public static void SetRainbow(bool value)
 	{
-		cColorSyncChanged = value;
-		if (cColorSyncChanged)
-			SetSyncColorBrushPens();
+		cRainbow = value;
+		if (cRainbow)
+			SetRainbowColors();
 	}
 	public static bool GetShowHighlight()
 	{
-		return cBackImageChanged;
+		return cShowHighlight;
 	}
 	public static void SetShowHighlight(bool value)
 	{
-		cBackImageChanged = value;
+		cShowHighlight = value;
 		_theCanvas.Layer.InvalidatePaint();
 	}
 	
@@ -102,7 +102,7 @@ public sealed class ColorPalette
 	/// <summary>
 	/// Builds the lists only once, so later recolouring keeps the same brush and pen instances.
 	/// </summary>
-	private static void CreateMemberships()
+	private static void CreateLists()
 	{
 		if (Colors == null)
 		{
@@ -119,14 +119,14 @@ public sealed class ColorPalette
 		}
 	}
 
-	private static void SetUpGradeColor()
+	private static void SetGradientColors()
 	{
-		CreateMemberships();
+		CreateLists();
 		for (int i = 0; i < 6; i++)
 		{
 			// Blend steps 0, 0.2, 0.4, 0.6, 0.8 and 1.0 between the two gradient colours: i=3
 			// gives 0.6.
-			Colors[i] = ColorBlender.Blander(((float)i)*0.2f,cBackColor,cForeColor);
+			Colors[i] = ColorBlender.Blend(i*0.2f,cGradientStart,cGradientEnd);
 			// change color for each brush and pen
 			Brushes[i].Color = Colors[i];
 			Pens[i].Color = Colors[i];
@@ -134,9 +134,9 @@ public sealed class ColorPalette
 		_theCanvas.Layer.InvalidatePaint();
 	}
 
-	private static void SetSyncColorBrushPens()
+	private static void SetRainbowColors()
 	{
-		CreateMemberships();
+		CreateLists();
 		Colors[0] = Color.Violet;
 		Colors[1] = Color.Indigo;
 		Colors[2] = Color.Blue;

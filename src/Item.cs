@@ -37,8 +37,8 @@ public sealed class Item : INotifyPropertyChanged
     private String _text = string.Empty;
     private float _weight = 0.0f;
     private String _narration = string.Empty;
-    private bool _mutation = false;
-    private String _correlationToken = string.Empty;
+    private bool _hasShape = false;
+    private String _shapePath = string.Empty;
 
     public String Text
     {
@@ -84,24 +84,24 @@ public sealed class Item : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Reflects only SetNarration. Setting the Narration property does not change it.
+    /// Reflects only SetShapePath. Setting the Narration property does not change it.
     /// </summary>
-    public bool HasNarration()
+    public bool HasShape()
     {
-        return this._mutation;
+        return this._hasShape;
     }
 
-    public String GetNarrationText()
+    public String GetShapePath()
     {
-        return this._correlationToken;
+        return this._shapePath;
     }
 
-    public void SetNarration(String pNarration)
+    public void SetShapePath(String pShapePath)
     {
-        // Unlike the properties, this raises no PropertyChanged. After one call HasNarration stays
+        // Unlike the properties, this raises no PropertyChanged. After one call HasShape stays
         // true, since nothing shown resets it.
-        this._correlationToken = pNarration;
-        this._mutation = true;
+        this._shapePath = pShapePath;
+        this._hasShape = true;
     }
 
     #endregion

@@ -381,7 +381,7 @@ internal sealed class LzmaEncoder : LzmaCoder
             if (pos < size)
                 len = ReadMatches(out dist);
         }
-        rangeEncoder.FlushShiftLow5();
+        rangeEncoder.FlushData();
         matchFinder.DetachStream();
         rangeEncoder.ClearStream();
     }

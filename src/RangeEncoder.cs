@@ -54,7 +54,7 @@ internal sealed class RangeEncoder
 	/// <summary>
 	/// Pushes the pending low bytes out to the stream.
 	/// </summary>
-	internal void FlushShiftLow5()
+	internal void FlushData()
 	{
 		// Five shifts push out the held byte and all four bytes of low.
 		for (int i = 0; i < 5; i++)

@@ -218,9 +218,9 @@ public sealed class WordCloud
             {
                 text = string.Format (StringTable.GetString (-123695890), (int) picked.Bounds.Width, (int) picked.Bounds.Height);
             }
-            else if (((WordNode) picked).GetLayer () != null)
+            else if (((WordNode) picked).GetEntry () != null)
             {
-                text = ((WordNode) picked).GetLayer ().Narration;
+                text = ((WordNode) picked).GetEntry ().Narration;
             }
         }
 
@@ -327,7 +327,7 @@ public sealed class WordCloud
             List <string> stopWords = new List <String> ();
             // Stop words are compared in lower case (see the check below), so the list should hold
             // lower-case forms.
-            stopWords.AddRange (Delimiters.PrimaryLabel.Split ((StringTable.GetString (-123675541).ToCharArray ())));
+            stopWords.AddRange (Delimiters.StopWords.Split ((StringTable.GetString (-123675541).ToCharArray ())));
 
             Entries.Clear ();
             using (StreamReader reader = File.OpenText (path))
@@ -565,7 +565,7 @@ public sealed class WordCloud
             // With no entries this is float.MinValue.
             float weight = GetMaxWeight ();
             Item item = new Item (path, weight);
-            item.SetNarration (DrawingConverter.FormatGraphicsPath (outline));
+            item.SetShapePath (DrawingConverter.FormatGraphicsPath (outline));
             // The file path is the key, so adding the same image twice throws from Add.
             Entries.Add (item.Text, item);
         }
@@ -608,7 +608,7 @@ public sealed class WordCloud
                 // characters.
                 string label = entry.Text.Length > MaxLabelLength () ? entry.Text.Substring (0, MaxLabelLength ()) : entry.Text;
                 WordNode node = new WordNode (label, entry.Weight);
-                node.SetLayer (entry);
+                node.SetEntry (entry);
                 WordNodes.Add (node);
             }
 
@@ -639,7 +639,7 @@ public sealed class WordCloud
                 {
                     WordNode trialNode = new WordNode (trialWord.Trim (), range * .6f);
                     trialNode.SetSelected (true);
-                    trialNode.SetLayer (new Item ());
+                    trialNode.SetEntry (new Item ());
                     // Each trial node goes in at the front, so these nodes come before the
                     // weighted words. Their weight of 0.6 of the range is fixed before
                     // normalisation.
@@ -670,9 +670,9 @@ public sealed class WordCloud
             {
                 GraphicsPath path = new GraphicsPath ();
                 float size = ColorBlender.Interpolate (node.GetWeight (), 40, 280);
-                if (node.GetLayer ().HasNarration ())
+                if (node.GetEntry ().HasShape ())
                 {
-                    path.AddPath (DrawingConverter.ParseGraphicsPath (node.GetLayer ().GetNarrationText ()), false);
+                    path.AddPath (DrawingConverter.ParseGraphicsPath (node.GetEntry ().GetShapePath ()), false);
                     float targetWidth = size;
                     RectangleF shapeBounds = path.GetBounds ();
                     // An image outline is scaled uniformly so its width equals the computed size.
@@ -987,7 +987,7 @@ public sealed class WordCloud
                     // will not parse.
                     writer.WriteElementString (StringTable.GetString (-123694649), entry.Weight.ToString ());
                     writer.WriteElementString (StringTable.GetString (-123695064), entry.Narration);
-                    writer.WriteElementString (StringTable.GetString (-123695076), entry.GetNarrationText ());
+                    writer.WriteElementString (StringTable.GetString (-123695076), entry.GetShapePath ());
                     writer.WriteEndElement ();
                 }
 
@@ -1049,7 +1049,7 @@ public sealed class WordCloud
                             else if (name == StringTable.GetString (-123695076))
                             {
                                 string shape = reader.ReadString ();
-                                if (shape.Trim ().Length > 0) item.SetNarration (shape);
+                                if (shape.Trim ().Length > 0) item.SetShapePath (shape);
                             }
                             else if (name == StringTable.GetString (-123695381))
                             {
@@ -1115,7 +1115,7 @@ public sealed class WordCloud
             StringBuilder builder = new StringBuilder ();
             foreach (Item entry in Entries.Values)
             {
-                if (!entry.HasNarration ())
+                if (!entry.HasShape ())
                 {
                     builder.Append (entry.Text + StringTable.GetString (-123679021));
                     builder.Append (entry.Weight);

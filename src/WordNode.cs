@@ -21,7 +21,7 @@ public sealed class WordNode : PNode {
 	private RectangleF
 		pathBounds=System.Drawing.RectangleF.Empty;
 	private int index=0;
-  private Item layer=null;
+  private Item entry=null;
 	private string label=string.Empty;
 	private float weight=0f;
 	private int groupId=-1;
@@ -50,11 +50,11 @@ public sealed class WordNode : PNode {
 	internal void SetIndex(int value) {
 		index =value;
 	}
-	internal Item GetLayer() {
-		return layer;
+	internal Item GetEntry() {
+		return entry;
 	}
-	internal void SetLayer(Item value) {
-		layer = value;
+	internal void SetEntry(Item value) {
+		entry = value;
 	}
 	internal string GetLabel() {
 		return label;

@@ -256,7 +256,7 @@ public class BuildTests
 				try
 				{
 					Item image = new Item("picture", 5);
-					image.SetNarration("0,0,0!20,0,1!20,10,1!0,10,129");
+					image.SetShapePath("0,0,0!20,0,1!20,10,1!0,10,129");
 					WordCloud.Entries.Add(image.Text, image);
 					WordCloud.SetRotationMode(0);
 					Build(form);
@@ -287,7 +287,7 @@ public class BuildTests
 				WordCloud.AddImageShape(file);
 				Item entry = WordCloud.Entries[file];
 				Assert.Equal(1f, entry.Weight);
-				Assert.Equal(string.Empty, entry.GetNarrationText().Replace("_-123675557", string.Empty));
+				Assert.Equal(string.Empty, entry.GetShapePath().Replace("_-123675557", string.Empty));
 				Assert.Equal("_-123695164", Assert.Throws<Exception>(() => form.Build()).Message);
 				Assert.False(WordCloud.IsBusy());
 			}

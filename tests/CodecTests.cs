@@ -170,7 +170,7 @@ public class CoderPartsTests
         RangeEncoder encoder = new RangeEncoder();
         encoder.SetStream(stream);
         encoder.Init();
-        encoder.FlushShiftLow5();
+        encoder.FlushData();
         Assert.Equal(new byte[5], stream.ToArray());
 
         stream.SetLength(0);
@@ -186,7 +186,7 @@ public class CoderPartsTests
         encoder.low = 0x1_05000000;
         encoder.ShiftLow();
         Assert.Equal(new byte[] { 0x00, 0x13, 0x00, 0x00 }, stream.ToArray());
-        encoder.FlushShiftLow5();
+        encoder.FlushData();
         Assert.Equal(new byte[] { 0x00, 0x13, 0x00, 0x00, 0x05, 0, 0, 0, 0 }, stream.ToArray());
     }
 

@@ -59,7 +59,7 @@ public class FileTests
 		WordCloud.Entries.Add("alpha", new Item("alpha", 2.5f));
 		Item shaped = new Item("beta", 1f);
 		shaped.Narration = "note";
-		shaped.SetNarration("outline");
+		shaped.SetShapePath("outline");
 		WordCloud.Entries.Add("beta", shaped);
 		string path = TempPath(".cloud");
 		WordCloud.SaveToXml(path);
@@ -150,9 +150,9 @@ public class FileTests
 				WordCloud.LoadFromXml(path);
 				Assert.Equal(new[] { "alpha", "beta" }, WordCloud.Entries.Keys.ToArray());
 				Assert.Equal(2.5f, WordCloud.Entries["alpha"].Weight);
-				Assert.False(WordCloud.Entries["alpha"].HasNarration());
+				Assert.False(WordCloud.Entries["alpha"].HasShape());
 				Assert.Equal("note", WordCloud.Entries["beta"].Narration);
-				Assert.Equal("outline", WordCloud.Entries["beta"].GetNarrationText());
+				Assert.Equal("outline", WordCloud.Entries["beta"].GetShapePath());
 				Assert.Equal(100, WordCloud.MaxLabelLength());
 				Assert.Equal(Color.FromArgb(10, 20, 30, 40).ToArgb(), ColorPalette.GetGradientStart().ToArgb());
 				Assert.True(ColorPalette.GetRainbow());

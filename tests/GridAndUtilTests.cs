@@ -147,13 +147,13 @@ namespace GridAndUtilTests
 	public class ColorBlenderTests
 	{
 		[Fact]
-		public void Blander_GivesEndpointsAndMidpoint()
+		public void Blend_GivesEndpointsAndMidpoint()
 		{
 			Color a = Color.FromArgb(0, 10, 200, 0);
 			Color b = Color.FromArgb(200, 110, 0, 255);
-			Assert.Equal(a.ToArgb(), ColorBlender.Blander(0f, a, b).ToArgb());
-			Assert.Equal(b.ToArgb(), ColorBlender.Blander(1f, a, b).ToArgb());
-			Color middle = ColorBlender.Blander(0.5f, a, b);
+			Assert.Equal(a.ToArgb(), ColorBlender.Blend(0f, a, b).ToArgb());
+			Assert.Equal(b.ToArgb(), ColorBlender.Blend(1f, a, b).ToArgb());
+			Color middle = ColorBlender.Blend(0.5f, a, b);
 			Assert.Equal(new[] { 100, 60, 100, 128 }, new int[] { middle.A, middle.R, middle.G, middle.B });
 		}
 

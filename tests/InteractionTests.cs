@@ -54,7 +54,7 @@ public class InteractionTests
 		GraphicsPath path = new GraphicsPath();
 		path.AddString(label, FontFamily.GenericSansSerif, 0, 60f, PointF.Empty, StringFormat.GenericTypographic);
 		node.SetPath(path);
-		node.SetLayer(new Item(label, 1f));
+		node.SetEntry(new Item(label, 1f));
 		canvas.Layer.AddChild(node);
 		node.SetBounds(x, y, node.Bounds.Width, node.Bounds.Height);
 		return node;
@@ -181,7 +181,7 @@ public class InteractionTests
 			WordNode alpha, beta;
 			using (CloudHostForm form = Start(out alpha, out beta))
 			{
-				alpha.GetLayer().Narration = "nar";
+				alpha.GetEntry().Narration = "nar";
 				text = text ?? string.Format(StringTable.GetString(-123695890), 600, 400);
 				PNode tip = form.Canvas.Camera.ChildrenReference.Find(n => n is CaptionNode && !n.Pickable);
 				FieldInfo shown = typeof(CaptionNode).GetField("text", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -215,7 +215,7 @@ public class WordListTests
 			WordCloud.AddImageShape(path);
 			Assert.Equal("kiwi:2:,fig:1:," + path + ":2:", EditWords.Refresh(form));
 			// Two rectangles of four points, each written with a hidden format string.
-			Assert.Equal(string.Concat(Enumerable.Repeat("_-123675557", 8)), WordCloud.Entries[path].GetNarrationText());
+			Assert.Equal(string.Concat(Enumerable.Repeat("_-123675557", 8)), WordCloud.Entries[path].GetShapePath());
 		});
 		File.Delete(path);
 	}
