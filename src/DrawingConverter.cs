@@ -12,7 +12,7 @@ using System.Web;
 internal sealed class DrawingConverter
 {
     /// <summary>
-    /// Hold all ImageCodeInfo
+    /// Hold all ImageCodecInfo
     /// </summary>
     private static Dictionary<string, System.Drawing.Imaging.ImageCodecInfo> m_StandardImageEncoders = null;
     /// <summary>
@@ -49,7 +49,6 @@ internal sealed class DrawingConverter
     }
     /// <summary>
     ///	Parse(string serialize) to Color
-    ///	1688510 is MyColor.ToArgb
     /// </summary>
     /// <param name="ColorARGB">string color</param>
     /// <returns>Color object</returns>
@@ -111,32 +110,32 @@ internal sealed class DrawingConverter
     /// <summary>
     /// Parse a hex (#RRGGBB) or named color string to Color
     /// </summary>
-    /// <param name="ColorList">string color</param>
+    /// <param name="ColorString">string color</param>
     /// <returns>Color object</returns>
-    internal static System.Drawing.Color ParseColor(string ColorList)
+    internal static System.Drawing.Color ParseColor(string ColorString)
     {
         System.Drawing.Color cParseColor = System.Drawing.Color.Empty;
 
-        string sNamedColors = ColorList.Trim().Replace(StringTable.GetString(-123675541), string.Empty);
+        string sColor = ColorString.Trim().Replace(StringTable.GetString(-123675541), string.Empty);
 
         // test hex
-        if (sNamedColors.Length == 7 && sNamedColors[0] == '#')
+        if (sColor.Length == 7 && sColor[0] == '#')
         {
-            byte cA = 0;
+            byte cR = 0;
+            byte cG = 0;
             byte cB = 0;
-            byte cC = 0;
             try
             {
-                cA = System.Convert.ToByte(sNamedColors.Substring(1, 2), 16);
-                cB = System.Convert.ToByte(sNamedColors.Substring(3, 2), 16);
-                cC = System.Convert.ToByte(sNamedColors.Substring(5, 2), 16);
+                cR = System.Convert.ToByte(sColor.Substring(1, 2), 16);
+                cG = System.Convert.ToByte(sColor.Substring(3, 2), 16);
+                cB = System.Convert.ToByte(sColor.Substring(5, 2), 16);
             }
             catch { }
-            cParseColor = System.Drawing.Color.FromArgb(cA, cB, cC);
+            cParseColor = System.Drawing.Color.FromArgb(cR, cG, cB);
         }
         else
         {
-            cParseColor = System.Drawing.Color.FromName(sNamedColors);
+            cParseColor = System.Drawing.Color.FromName(sColor);
         }
 
         return cParseColor;
@@ -572,11 +571,7 @@ internal sealed class DrawingConverter
     /// <returns>Color string serialize</returns>
     internal static string FormatColorArgb(System.Drawing.Color Color)
     {
-        string serialize = string.Empty;
-
-        serialize = Color.ToArgb().ToString();
-
-        return serialize;
+        return Color.ToArgb().ToString();
     }
     /// <summary>
     /// Rebuild a Color to string
@@ -611,17 +606,16 @@ internal sealed class DrawingConverter
     /// <summary>
     /// Rebuild a Brush to string
     /// </summary>
-    /// <param name="Brush">SolidBRush object</param>
+    /// <param name="Brush">SolidBrush object</param>
     /// <returns>Brush string serialize</returns>
     internal static string FormatBrushArgb(System.Drawing.Brush Brush)
     {
         int aColorValue;
         if (!(Brush is SolidBrush))
         {
-            System.Drawing.Color sfColor = System.Drawing.Color.Empty;
             // Any brush that is not a SolidBrush, including null, is written as the ARGB of
             // Color.Empty, which is 0.
-            aColorValue = sfColor.ToArgb();
+            aColorValue = System.Drawing.Color.Empty.ToArgb();
         }
         else
             aColorValue = ((SolidBrush)Brush).Color.ToArgb();
@@ -656,13 +650,7 @@ internal sealed class DrawingConverter
     /// <returns>Rectangle string serialize</returns>
     internal static string FormatRectangleF(System.Drawing.RectangleF Rect)
     {
-        string serialize = string.Empty;
-
-        string value = serialize;
-        value += Rect.X + StringTable.GetString(-123675533) + Rect.Y + StringTable.GetString(-123675533) + Rect.Width + StringTable.GetString(-123675533) + Rect.Height;
-        serialize = value;
-
-        return serialize;
+        return Rect.X + StringTable.GetString(-123675533) + Rect.Y + StringTable.GetString(-123675533) + Rect.Width + StringTable.GetString(-123675533) + Rect.Height;
     }
     /// <summary>
     ///  Rebuild a PointF to string
@@ -671,11 +659,7 @@ internal sealed class DrawingConverter
     /// <returns>PointF string serialize</returns>
     internal static string FormatPointF(System.Drawing.PointF Point)
     {
-        string serialize = string.Empty;
-
-        serialize = Point.X + StringTable.GetString(-123675533) + Point.Y;
-
-        return serialize;
+        return Point.X + StringTable.GetString(-123675533) + Point.Y;
     }
     /// <summary>
     /// Rebuild a byte[] to string
@@ -732,7 +716,7 @@ internal sealed class DrawingConverter
         return sb.ToString();
     }
 
-    internal static string GetDefaultString()
+    internal static string BuildFooter()
     {
         return StringTable.GetString(-123674655);
     }
@@ -787,7 +771,7 @@ internal sealed class DrawingConverter
     /// Serialize a GraphicsPath
     /// </summary>
     /// <param name="GPath">GraphicsPath</param>
-    /// <returns>GraphicsPath</returns>
+    /// <returns>SVG path string</returns>
     internal static string FormatPathData(System.Drawing.Drawing2D.GraphicsPath GPath)
     {
         System.Text.StringBuilder sb = new StringBuilder();
@@ -829,7 +813,7 @@ internal sealed class DrawingConverter
 
                 // After a Bezier, i points at the curve's last point, whose type reduces to 3
                 // rather than 1, so no extra line point is written for it.
-                if (isVisible(pData.Types[i]))
+                if (IsLinePoint(pData.Types[i]))
                 {
                     sb.AppendLine(StringTable.GetString(-123674986) + pData.Points[i].X.ToString(CultureInfo.InvariantCulture) + StringTable.GetString(-123675533) + pData.Points[i].Y.ToString(CultureInfo.InvariantCulture));
                     if ((pData.Types[i] & 128) == 128) // close this
@@ -844,16 +828,16 @@ internal sealed class DrawingConverter
         return sb.ToString();
     }
     /// <summary>
-    /// Check if point of contour is visible
+    /// Check if point of contour is a line point
     /// </summary>
     /// <param name="b">path point type</param>
     /// <returns>true if the point is a line point</returns>
-    private static bool isVisible(byte b)
+    private static bool IsLinePoint(byte b)
     {
         // The flag bits 128, 32 and 16 are removed in turn. For example, 129 (line point with
         // close flag) reduces to 1 and returns true, while 3 (Bezier) returns false.
-        bool dirty = false;
-        int value = System.Convert.ToInt32(b);
+        bool isLine = false;
+        int value = b;
         if (value > 128)
             value -= 128;
         if (value > 32)
@@ -863,8 +847,8 @@ internal sealed class DrawingConverter
         if (value > 7)
             value -= 7;
         if (value == 1)
-            dirty = true;
-        return dirty;
+            isLine = true;
+        return isLine;
     }
     /// <summary>
     /// Return a dictionary of image encoders
@@ -920,7 +904,6 @@ internal sealed class DrawingConverter
         if (quality < 0 || quality > 100)
         {
             string error = string.Format(StringTable.GetString(-123674884), quality);
-            // Create the ArgumentOutOfRangeException exception.
             throw new ArgumentOutOfRangeException("quality", error);
         }
 
@@ -928,10 +911,10 @@ internal sealed class DrawingConverter
         EncoderParameter qualityParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
         // The given subtype is lower-cased and appended to a fixed prefix to form the lookup key.
         // An unknown subtype makes FindEncoder return null, which is passed on to Image.Save.
-        ImageCodecInfo jpegCodec = FindEncoder(StringTable.GetString(-123674354) + mimeTypeEncoder.ToLowerInvariant());
+        ImageCodecInfo codec = FindEncoder(StringTable.GetString(-123674354) + mimeTypeEncoder.ToLowerInvariant());
         EncoderParameters encoderParams = new EncoderParameters(1);
         encoderParams.Param[0] = qualityParam;
-        image.Save(filename, jpegCodec, encoderParams);
+        image.Save(filename, codec, encoderParams);
     }
     /// <summary>
     /// Gets a codec from memory

@@ -942,7 +942,7 @@ public sealed class WordCloud
                 }
             }
 
-            svg.AppendLine (DrawingConverter.GetDefaultString ());
+            svg.AppendLine (DrawingConverter.BuildFooter ());
             File.WriteAllText (path, svg.ToString ());
             Process.Start (path);
         }
