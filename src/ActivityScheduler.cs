@@ -14,17 +14,17 @@ public sealed class ActivityScheduler {
 	// has to be computed again.
 	private bool activitiesChanged; 
 
-	private Timer Activities_Timer;
+	private Timer activityTimer;
 
 	/// <summary>
 	/// Working copy of the activity list used while stepping
 	/// </summary>
-	private PActivityList sortedActivities;
+	private PActivityList processingActivities;
 
 	/// <summary>
 	/// List of scheduled activities.
 	/// </summary>
-	private PActivityList unscheduledActivities;
+	private PActivityList activities;
 
 	/// <summary>
 	/// Whether any scheduled activity reported itself as active
@@ -36,8 +36,8 @@ public sealed class ActivityScheduler {
 	/// </summary>
 	public ActivityScheduler(CanvasControl canvas) {
 		this.canvas = canvas;
-		this.unscheduledActivities = new PActivityList();
-		this.sortedActivities = new PActivityList();
+		this.activities = new PActivityList();
+		this.processingActivities = new PActivityList();
 	}
   #region Activities
 
@@ -65,12 +65,12 @@ public sealed class ActivityScheduler {
   public void AddActivityAndStart(Activity activity, bool toFront) {
     // Adding an activity that is already scheduled does nothing, so it is never registered or
     // stepped twice.
-    if (!this.unscheduledActivities.Contains(activity)) {
+    if (!this.activities.Contains(activity)) {
       this.activitiesChanged = true;
       if (toFront) {
-        this.unscheduledActivities.Insert(0, activity);
+        this.activities.Insert(0, activity);
       } else {
-        this.unscheduledActivities.Add(activity);
+        this.activities.Add(activity);
       }
 
       activity.SetScheduler(this);
@@ -86,12 +86,12 @@ public sealed class ActivityScheduler {
 	/// Remove the given activity from the scheduler and stop the timer when none are left.
 	/// </summary>
 	public void RemoveActivity(Activity activity) {
-		if (unscheduledActivities.Contains(activity)) {
-			unscheduledActivities.Remove(activity);
+		if (activities.Contains(activity)) {
+			activities.Remove(activity);
 			activitiesChanged = true;
 			// The timer runs only while the list is non-empty, so removing the last activity stops
 			// it.
-			if (unscheduledActivities.Count == 0) {
+			if (activities.Count == 0) {
 				StopTimer();
 			}
 		}
@@ -101,7 +101,7 @@ public sealed class ActivityScheduler {
 	/// Remove all registered activities.
 	/// </summary>
 	public void ClearActivities() {
-		unscheduledActivities.Clear();
+		activities.Clear();
 		activitiesChanged = true;
     StopTimer();
   }
@@ -109,7 +109,7 @@ public sealed class ActivityScheduler {
   /// <summary>
   /// Provide access to the list of scheduled activities
   /// </summary>
-  public PActivityList GetActivities() { return unscheduledActivities; }
+  public PActivityList GetActivities() { return activities; }
 
   /// <summary>
   /// Return true if any scheduled activity is active. The state is computed
@@ -121,7 +121,7 @@ public sealed class ActivityScheduler {
     if (activitiesChanged) {
       activeListEntries = false; // Start off assuming no activities
 
-      foreach (Activity a in unscheduledActivities) {
+      foreach (Activity a in activities) {
         activeListEntries |= a.IsStepping();
       }
 
@@ -133,25 +133,23 @@ public sealed class ActivityScheduler {
   #region Stepping
 
   protected void StopTimer() {
-    Timer a = GetActivityTimer();
-    a.Stop();
+    GetActivityTimer().Stop();
   }
 
   protected void StartTimer() {
-    Timer a = GetActivityTimer();
-    a.Start();
+    GetActivityTimer().Start();
   }
 
   protected Timer GetActivityTimer() {
-    if (Activities_Timer == null) {
+    if (activityTimer == null) {
       // Create the activity timer
-      Activities_Timer = new Timer();
+      activityTimer = new Timer();
       // set the firing rate of the timer
-      Activities_Timer.Interval = 10;
+      activityTimer.Interval = 10;
       // when the timer expires, call our OnTimerTick
-      Activities_Timer.Tick += new EventHandler(OnTimerTick);
+      activityTimer.Tick += new EventHandler(OnTimerTick);
     }
-    return Activities_Timer;
+    return activityTimer;
   }
 
   protected void OnTimerTick(Object sender, EventArgs e) {
@@ -162,16 +160,16 @@ public sealed class ActivityScheduler {
   /// Step all scheduled activities to the given time, last one first.
   /// </summary>
   public void UpdateActivities(long currentTime) {
-    int count = unscheduledActivities.Count;
+    int count = activities.Count;
     if (count > 0) {
       // Stepping a copy lets an activity remove itself or others from the scheduled list during
       // the loop without disturbing the iteration.
-      sortedActivities.Clear();
-      sortedActivities.AddRange(unscheduledActivities);
+      processingActivities.Clear();
+      processingActivities.AddRange(activities);
       // Going from last to first means activities inserted at the front are stepped last.
       int index = (count - 1);
       while (index >= 0) {
-        Activity a = sortedActivities[index];
+        Activity a = processingActivities[index];
         a.Step(currentTime);
         index--;
       }

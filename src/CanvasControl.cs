@@ -33,7 +33,7 @@ public sealed class CanvasControl : PNode
 	/// </summary>
 	public void ProcessInputs()
 	{
-		inputHandler.CompleteDrag();
+		inputHandler.ProcessPendingEvent();
 		scheduler.UpdateActivities(Environment.TickCount);
 		if (canvas.IsHandleCreated) canvas.Update();
 	}

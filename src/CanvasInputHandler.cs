@@ -79,21 +79,20 @@ public sealed class CanvasInputHandler : InputHandlerBase
     /// the pointer before dispatching, so the hover target is current when MouseEnter and
     /// MouseLeave are checked.
     /// </summary>
-    public void CompleteDrag()
+    public void ProcessPendingEvent()
     {
         if (this.pendingEvent == null)
         {
             return;
         }
-        InputEvent mh = new InputEvent(this, this.pendingEvent, this.pendingType);
+        InputEvent inputEvent = new InputEvent(this, this.pendingEvent, this.pendingType);
         // Only mouse and drag events carry a position. Other events keep the last pick.
-        bool flag = !mh.IsMouseEvent() && !mh.IsDragEvent();
-        if (!flag)
+        if (inputEvent.IsMouseEvent() || inputEvent.IsDragEvent())
         {
             this.lastPosition = this.currentPosition;
-            if (mh.IsMouseEvent())
+            if (inputEvent.IsMouseEvent())
             {
-                this.currentPosition = new PointF((float)(((MouseEventArgs)this.pendingEvent).X), (float)(((MouseEventArgs)this.pendingEvent).Y));
+                this.currentPosition = new PointF(((MouseEventArgs)this.pendingEvent).X, ((MouseEventArgs)this.pendingEvent).Y);
             }
             else
             {
@@ -110,7 +109,7 @@ public sealed class CanvasInputHandler : InputHandlerBase
         // returns early instead of sending it a second time.
         this.pendingEvent = null;
         this.pendingCamera = null;
-        this.DispatchEvent(mh);
+        this.DispatchEvent(inputEvent);
     }
 
     public void DispatchEvent(InputEvent e)
@@ -186,8 +185,8 @@ public sealed class CanvasInputHandler : InputHandlerBase
     public void UpdateMouseEnterLeave(InputEvent e)
     {
         PNode node = (this.hoverTarget != null) ? this.hoverTarget.GetNode() : null;
-        PNode node3 = (this.lastHoverTarget != null) ? this.lastHoverTarget.GetNode() : null;
-        if (!ReferenceEquals(node, node3))
+        PNode lastNode = (this.lastHoverTarget != null) ? this.lastHoverTarget.GetNode() : null;
+        if (!ReferenceEquals(node, lastNode))
         {
             this.NotifyTarget(e, InputEventType.MouseLeave, this.lastHoverTarget);
             this.NotifyTarget(e, InputEventType.MouseEnter, this.hoverTarget);
@@ -198,8 +197,8 @@ public sealed class CanvasInputHandler : InputHandlerBase
     public void UpdateDragEnterLeave(InputEvent e)
     {
         PNode node = (this.hoverTarget != null) ? this.hoverTarget.GetNode() : null;
-        PNode node3 = (this.lastHoverTarget != null) ? this.lastHoverTarget.GetNode() : null;
-        if (!ReferenceEquals(node, node3))
+        PNode lastNode = (this.lastHoverTarget != null) ? this.lastHoverTarget.GetNode() : null;
+        if (!ReferenceEquals(node, lastNode))
         {
             this.NotifyTarget(e, InputEventType.DragLeave, this.lastHoverTarget);
             this.NotifyTarget(e, InputEventType.DragEnter, this.hoverTarget);
@@ -210,26 +209,26 @@ public sealed class CanvasInputHandler : InputHandlerBase
     /// <summary>
     /// A null target is ignored. The handled flag is cleared so each receiver starts fresh.
     /// </summary>
-    public void NotifyTarget(InputEvent e, InputEventType t, EventTarget s)
+    public void NotifyTarget(InputEvent e, InputEventType type, EventTarget target)
     {
-        if (s != null)
+        if (target != null)
         {
-            e.SetKind(t);
+            e.SetKind(type);
             e.SetHandled(false);
-            s.HandleEvent(e);
+            target.HandleEvent(e);
         }
     }
 
     /// <summary>
     /// Stores the event and then asks the root to process inputs, which is expected to call back
-    /// into CompleteDrag.
+    /// into ProcessPendingEvent.
     /// </summary>
-    public void BeginEvent(EventArgs e, InputEventType t, PCamera s, PCanvas a)
+    public void BeginEvent(EventArgs e, InputEventType type, PCamera camera, PCanvas canvas)
     {
         this.pendingEvent = e;
-        this.pendingType = t;
-        this.pendingCamera = s;
-        this.pendingCanvas = a;
-        s.Root.ProcessInputs();
+        this.pendingType = type;
+        this.pendingCamera = camera;
+        this.pendingCanvas = canvas;
+        camera.Root.ProcessInputs();
     }
 }

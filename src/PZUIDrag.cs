@@ -11,13 +11,13 @@ using UMD.HCIL.Piccolo.Nodes;
 
 class LocatorHandle : PPath
 {
-	private PositionDraggedHandler cPressDrag;
-	private SizeDraggedHandler cDrag;
-	private PositionDroppedHandler cDrop;
+	private PositionDraggedHandler cPositionDragged;
+	private SizeDraggedHandler cSizeDragged;
+	private PositionDroppedHandler cPositionDropped;
 	private PLocator cLocator;
 
 	private static float cBoxSize = 10.0f;
-	private static Color cHotColor = Color.Transparent;
+	private static Color cNormalColor = Color.Transparent;
 	
 	/// <summary>
 	/// The handle starts fully transparent with a dark green outline and only fills when hovered.
@@ -27,7 +27,7 @@ class LocatorHandle : PPath
 		Pen = new Pen(Color.DarkGreen);
 		AddPath(CreateHandleShape(), false);
 		cLocator = startLocator;
-		Brush = new SolidBrush(cHotColor);
+		Brush = new SolidBrush(cNormalColor);
 		Tag = "ZOOM_UI";
 		
 		// setup delegation
@@ -42,32 +42,32 @@ class LocatorHandle : PPath
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void AddPositionDraggedListener(PositionDraggedHandler value)
 	{
-		cPressDrag += value;
+		cPositionDragged += value;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void RemovePositionDraggedListener(PositionDraggedHandler value)
 	{
-		cPressDrag -= value;
+		cPositionDragged -= value;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void AddSizeDraggedListener(SizeDraggedHandler value)
 	{
-		cDrag += value;
+		cSizeDragged += value;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void RemoveSizeDraggedListener(SizeDraggedHandler value)
 	{
-		cDrag -= value;
+		cSizeDragged -= value;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void AddPositionDroppedListener(PositionDroppedHandler value)
 	{
-		cDrop += value;
+		cPositionDropped += value;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	internal void RemovePositionDroppedListener(PositionDroppedHandler value)
 	{
-		cDrop -= value;
+		cPositionDropped -= value;
 	}
 	protected virtual GraphicsPath CreateHandleShape()
 	{
@@ -93,23 +93,23 @@ class LocatorHandle : PPath
 	
 	internal virtual void RaisePositionDragged(object sender, PointF aPoint, InputEvent e)
 	{
-		if (cPressDrag != null)
+		if (cPositionDragged != null)
 		{
-			cPressDrag(sender,aPoint,e);
+			cPositionDragged(sender,aPoint,e);
 		}
 	}
 	internal virtual void RaiseSizeDragged(object sender, SizeF aDimension, InputEvent e)
 	{
-		if (cDrag != null)
+		if (cSizeDragged != null)
 		{
-			cDrag(sender, aDimension, e);
+			cSizeDragged(sender, aDimension, e);
 		}
 	}
 	internal virtual void RaisePositionDropped(object sender, PointF aPoint, InputEvent e)
 	{
-		if (cDrop != null)
+		if (cPositionDropped != null)
 		{
-			cDrop(sender,aPoint,e);
+			cPositionDropped(sender,aPoint,e);
 		}
 	}
 	internal virtual PLocator GetLocator()
@@ -147,24 +147,24 @@ class LocatorHandle : PPath
 	{
 		if (cLocator != null)
 		{
-			RectangleF parentBounds = Bounds;
-			PointF locationp = cLocator.ToPoint();
+			RectangleF handleBounds = Bounds;
+			PointF location = cLocator.ToPoint();
 			if (cLocator is PNodeLocator)
 			{
-				PNode fellowP = ((PNodeLocator)cLocator).GetNode();
+				PNode locatedNode = ((PNodeLocator)cLocator).GetNode();
 				PNode parentNode = this.Parent;
-				locationp = fellowP.LocalToGlobal(locationp);
-				locationp = GlobalToLocal(locationp);
+				location = locatedNode.LocalToGlobal(location);
+				location = GlobalToLocal(location);
 				
-				if ((parentNode != fellowP) && (parentNode is PCamera ))
+				if ((parentNode != locatedNode) && (parentNode is PCamera ))
 				{
-					locationp = ((PCamera)parentNode).ViewToLocal(locationp);
+					location = ((PCamera)parentNode).ViewToLocal(location);
 				}
 			}
-			float locX = locationp.X;
-			float locY = locationp.Y;
-			PointF pp = GeometryUtil.GetCenter2D(parentBounds);
-			if (( locX != pp.X) || (locY != pp.Y) )
+			float locX = location.X;
+			float locY = location.Y;
+			PointF center = GeometryUtil.GetCenter2D(handleBounds);
+			if (( locX != center.X) || (locY != center.Y) )
 			{
 				CenterBoundsOnPoint(locX, locY);
 			}
@@ -231,7 +231,7 @@ sealed class HoverInputListener : BasicInputListener
 	{
 		parentNode = aNode;
 	}
-	static Color cHotColor = Color.Transparent;
+	static Color cNormalColor = Color.Transparent;
 	
 	static Color cOverColor = Color.FromArgb(100, Color.Red);
 
@@ -264,7 +264,7 @@ sealed class HoverInputListener : BasicInputListener
 
 	public override void MouseLeave(object sender, InputEvent e)
 	{
-		parentNode.Brush = new SolidBrush(cHotColor);
+		parentNode.Brush = new SolidBrush(cNormalColor);
 		base.MouseLeave(sender, e);
 	}
 
