@@ -327,49 +327,49 @@ namespace Tan.Zui.PiccX
     [Serializable]
     internal sealed class PBoundsLocator : PNodeLocator
     {
-        internal PBoundsLocator(PNode a, Direction dir) : base(a)
+        internal PBoundsLocator(PNode node, Direction side) : base(node)
         {
-            this.side = dir;
+            this.side = side;
         }
 
-        internal static PBoundsLocator CreateEast(PNode a)
+        internal static PBoundsLocator CreateEast(PNode node)
         {
-            return new PBoundsLocator(a, Direction.East);
+            return new PBoundsLocator(node, Direction.East);
         }
 
-        internal static PBoundsLocator CreateNorthEast(PNode a)
+        internal static PBoundsLocator CreateNorthEast(PNode node)
         {
-            return new PBoundsLocator(a, Direction.NorthEast);
+            return new PBoundsLocator(node, Direction.NorthEast);
         }
 
-        internal static PBoundsLocator CreateNorthWest(PNode a)
+        internal static PBoundsLocator CreateNorthWest(PNode node)
         {
-            return new PBoundsLocator(a, Direction.NorthWest);
+            return new PBoundsLocator(node, Direction.NorthWest);
         }
 
-        internal static PBoundsLocator CreateNorth(PNode a)
+        internal static PBoundsLocator CreateNorth(PNode node)
         {
-            return new PBoundsLocator(a, Direction.North);
+            return new PBoundsLocator(node, Direction.North);
         }
 
-        internal static PBoundsLocator CreateSouth(PNode a)
+        internal static PBoundsLocator CreateSouth(PNode node)
         {
-            return new PBoundsLocator(a, Direction.South);
+            return new PBoundsLocator(node, Direction.South);
         }
 
-        internal static PBoundsLocator CreateWest(PNode a)
+        internal static PBoundsLocator CreateWest(PNode node)
         {
-            return new PBoundsLocator(a, Direction.West);
+            return new PBoundsLocator(node, Direction.West);
         }
 
-        internal static PBoundsLocator CreateSouthWest(PNode a)
+        internal static PBoundsLocator CreateSouthWest(PNode node)
         {
-            return new PBoundsLocator(a, Direction.SouthWest);
+            return new PBoundsLocator(node, Direction.SouthWest);
         }
 
-        internal static PBoundsLocator CreateSouthEast(PNode a)
+        internal static PBoundsLocator CreateSouthEast(PNode node)
         {
-            return new PBoundsLocator(a, Direction.SouthEast);
+            return new PBoundsLocator(node, Direction.SouthEast);
         }
 
         internal Direction GetSide()
@@ -377,9 +377,9 @@ namespace Tan.Zui.PiccX
             return this.side;
         }
 
-        internal void SetSide(Direction a)
+        internal void SetSide(Direction side)
         {
-            this.side = a;
+            this.side = side;
         }
 
         /// <summary>
@@ -449,16 +449,21 @@ namespace Tan.Zui.PiccX
     }
 
     [Serializable]
-    internal partial class PNodeLocator : PLocator
+    internal class PNodeLocator : PLocator
     {
+        internal PNodeLocator(PNode node)
+        {
+            this.node = node;
+        }
+
         internal PNode GetNode()
         {
             return this.node;
         }
 
-        internal void SetNode(PNode a)
+        internal void SetNode(PNode node)
         {
-            this.node = a;
+            this.node = node;
         }
 
         internal override float GetX()
@@ -498,8 +503,7 @@ namespace UMD.HCIL.Piccolo.Event
             }
             else
             {
-                bool flag = e.Button() != MouseButtons.Right;
-                if (flag)
+                if (e.Button() != MouseButtons.Right)
                 {
                     result = false;
                 }
@@ -546,34 +550,33 @@ namespace UMD.HCIL.Piccolo.Event
         {
             base.OnDragActivityStep(sender, e);
             PCamera camera = e.Camera();
-            PointF pointF = e.CanvasPosition();
-            PointF position = this.Position;
+            PointF canvasPoint = e.CanvasPosition();
+            PointF pressPoint = this.Position;
             // Horizontal drag distance in pixels between this event and the handler's Position;
             // dragging right zooms in and dragging left zooms out.
-            float num = pointF.X - position.X;
+            float dx = canvasPoint.X - pressPoint.X;
             // Each step scales by 1 plus 0.1% per pixel, so 200 px gives 1.2 and -200 px gives
             // 0.8. Below -1000 px the factor turns negative, and the lower clamp below catches
             // that.
-            float num2 = 1f + 0.001f * num;
+            float scaleDelta = 1f + 0.001f * dx;
             float viewScale = camera.ViewScale;
-            float num3 = viewScale * num2;
-            // Both clamps test the unclamped result num3. With viewScale 2 and a drag of -1500 px,
-            // num2 is -0.5 and num3 is -1, so num2 becomes 0.0001 / 2 = 0.00005.
-            bool flag = num3 < this.minScale;
-            if (flag)
+            float newScale = viewScale * scaleDelta;
+            // Both clamps test the unclamped result newScale. With viewScale 2 and a drag of
+            // -1500 px, scaleDelta is -0.5 and newScale is -1, so scaleDelta becomes 0.0001 / 2 =
+            // 0.00005.
+            if (newScale < this.minScale)
             {
-                num2 = this.minScale / viewScale;
+                scaleDelta = this.minScale / viewScale;
             }
             // A maxScale of zero or less turns off the upper bound. If both bounds are crossed,
             // this later check wins.
-            flag = (this.maxScale > 0f && num3 > this.maxScale);
-            if (flag)
+            if (this.maxScale > 0f && newScale > this.maxScale)
             {
-                num2 = this.maxScale / viewScale;
+                scaleDelta = this.maxScale / viewScale;
             }
             // Zooms about the point captured at the first drag step, not the current mouse
             // position, so the view stays anchored where the drag began.
-            camera.ScaleViewBy(num2, this.zoomPoint.X, this.zoomPoint.Y);
+            camera.ScaleViewBy(scaleDelta, this.zoomPoint.X, this.zoomPoint.Y);
         }
 
         protected override string ParamString

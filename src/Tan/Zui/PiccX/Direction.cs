@@ -1,5 +1,3 @@
-using UMD.HCIL.Piccolo;
-
 namespace Tan.Zui.PiccX
 {
     /// <summary>
@@ -8,13 +6,5 @@ namespace Tan.Zui.PiccX
     internal enum Direction
     {
         North, NorthEast, East, SouthEast, South, SouthWest, West, NorthWest
-    }
-
-    internal partial class PNodeLocator
-    {
-        internal PNodeLocator(PNode a)
-        {
-            this.node = a;
-        }
     }
 }
