@@ -55,7 +55,7 @@ internal sealed class OdbcDatabase
 		if (! this.OpenDBConnection())
 			return ;
 		
-		OdbcTransaction trans = (OdbcTransaction)_conn.BeginTransaction();
+		OdbcTransaction trans = _conn.BeginTransaction();
 		OdbcCommand cmd = null;
 		try
 		{
@@ -87,7 +87,7 @@ internal sealed class OdbcDatabase
 		if (! this.OpenDBConnection())
 			return ;
 		
-		OdbcTransaction trans = (OdbcTransaction)_conn.BeginTransaction();
+		OdbcTransaction trans = _conn.BeginTransaction();
 		OdbcCommand cmd = null;
 		try
 		{
@@ -126,7 +126,7 @@ internal sealed class OdbcDatabase
 		try 
 		{
 			conn.Open();
-			trans = (OdbcTransaction)conn.BeginTransaction();
+			trans = conn.BeginTransaction();
 			cmd = new OdbcCommand(sql, conn, trans);
 
 			cmd.ExecuteNonQuery();
@@ -162,7 +162,7 @@ internal sealed class OdbcDatabase
 		try
 		{
 			conn.Open();
-			trans = (OdbcTransaction)conn.BeginTransaction();
+			trans = conn.BeginTransaction();
 			cmd = new OdbcCommand(sql, conn, trans);
 			cmd.Parameters.Add(p);
 
@@ -204,7 +204,7 @@ internal sealed class OdbcDatabase
 		OdbcCommand cmd = null;
 		try 
 		{
-			trans = (OdbcTransaction)_conn.BeginTransaction();
+			trans = _conn.BeginTransaction();
 			cmd = new OdbcCommand(sql, _conn, trans);
 			int.TryParse(System.Convert.ToString(cmd.ExecuteScalar()), out ret_val);
 			trans.Commit();
@@ -239,7 +239,7 @@ internal sealed class OdbcDatabase
 		OdbcCommand cmd = null;
 		try 
 		{
-			trans = (OdbcTransaction)_conn.BeginTransaction();
+			trans = _conn.BeginTransaction();
 			cmd = new OdbcCommand(sql, _conn, trans);
 			cmd.Parameters.Add(p);
 			int.TryParse(System.Convert.ToString(cmd.ExecuteScalar()), out ret_val);

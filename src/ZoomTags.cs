@@ -220,13 +220,13 @@ internal class NodeConnection : DragListenerBase {
     protected virtual bool TryAddNode(UMD.HCIL.Piccolo.PNode node) {
         if (IsSelected(node)) return false; else {
             // The key is the node. The stored value is never read.
-            selection.Add((object)node, (object)true);
+            selection.Add(node, true);
             OnNodeAdded(node);
             return true;
         }
     }
     private void PostSelectionChanged() {
-        MessageBus.GetDefault().Post(SelectionEventKey, (object)this);
+        MessageBus.GetDefault().Post(SelectionEventKey, this);
     }
     public virtual void AddNode(UMD.HCIL.Piccolo.PNode node) {
         if (TryAddNode(node)) {
@@ -251,7 +251,7 @@ internal class NodeConnection : DragListenerBase {
         if (!IsSelected(node)) return false; else {
             // The hook runs before removal, so an override still sees the node as selected.
             OnNodeRemoved(node);
-            selection.Remove((object)node);
+            selection.Remove(node);
             return true;
         }
     }
@@ -265,10 +265,10 @@ internal class NodeConnection : DragListenerBase {
     public virtual void ClearSelection() {
         // The keys are copied because RemoveNodes changes the table while it walks the collection.
         System.Collections.ArrayList selected = new System.Collections.ArrayList(selection.Keys);
-        RemoveNodes((System.Collections.ICollection)selected);
+        RemoveNodes(selected);
     }
     public virtual bool IsSelected(UMD.HCIL.Piccolo.PNode node) {
-        return node != null && selection.ContainsKey((object)node);
+        return node != null && selection.ContainsKey(node);
     }
     public virtual UMD.HCIL.Piccolo.Util.PNodeList GetSelectedNodeList() {
         UMD.HCIL.Piccolo.Util.PNodeList list = new UMD.HCIL.Piccolo.Util.PNodeList();
@@ -378,7 +378,7 @@ internal class NodeConnection : DragListenerBase {
         marquee = UMD.HCIL.Piccolo.Nodes.PPath.CreateRectangle(pressPoint.X, pressPoint.Y, 0f, 0f);
         marquee.Brush = marqueeBrush;
         marquee.Pen = dashPens[0];
-        marqueeParent.AddChild((UMD.HCIL.Piccolo.PNode)marquee);
+        marqueeParent.AddChild(marquee);
         // marqueeAdded records what the current gesture added, so it starts empty for each
         // marquee.
         marqueeAdded.Clear();
@@ -440,7 +440,7 @@ internal class NodeConnection : DragListenerBase {
                 found = target.GetAllNodes(region, null);
             }
             foreach (UMD.HCIL.Piccolo.PNode node in found) {
-                marqueeNodes.Add((object)node, (object)true);
+                marqueeNodes.Add(node, true);
             }
         }
     }
@@ -457,7 +457,7 @@ internal class NodeConnection : DragListenerBase {
         // inside is dropped.
         nodesToRemove.Clear();
         foreach (UMD.HCIL.Piccolo.PNode node in selection.Keys) {
-            if (!marqueeNodes.ContainsKey((object)node)) {
+            if (!marqueeNodes.ContainsKey(node)) {
                 nodesToRemove.Add(node);
             }
         }
@@ -467,10 +467,10 @@ internal class NodeConnection : DragListenerBase {
         // all instances.
         tempList.AddRange(marqueeNodes.Keys);
         foreach (UMD.HCIL.Piccolo.PNode node in tempList) {
-            if (!selection.ContainsKey((object)node) && !marqueeAdded.ContainsKey((object)node) && IsDescendantOfSelection(node)) {
-                marqueeAdded.Add((object)node, (object)true);
+            if (!selection.ContainsKey(node) && !marqueeAdded.ContainsKey(node) && IsDescendantOfSelection(node)) {
+                marqueeAdded.Add(node, true);
             } else if (!IsDescendantOfSelection(node)) {
-                marqueeNodes.Remove((object)node);
+                marqueeNodes.Remove(node);
             }
         }
         AddNodes((System.Collections.IDictionary)marqueeNodes);
@@ -480,8 +480,8 @@ internal class NodeConnection : DragListenerBase {
         foreach (UMD.HCIL.Piccolo.PNode node in selection.Keys) {
             // With shift, only nodes this marquee added and that have since left it are
             // deselected. Earlier selections stay.
-            if (!marqueeNodes.ContainsKey((object)node) && marqueeAdded.ContainsKey((object)node)) {
-                marqueeAdded.Remove((object)node);
+            if (!marqueeNodes.ContainsKey(node) && marqueeAdded.ContainsKey(node)) {
+                marqueeAdded.Remove(node);
                 nodesToRemove.Add(node);
             }
         }
@@ -489,10 +489,10 @@ internal class NodeConnection : DragListenerBase {
         tempList.Clear();
         tempList.AddRange(marqueeNodes.Keys);
         foreach (UMD.HCIL.Piccolo.PNode node in tempList) {
-            if (!selection.ContainsKey((object)node) && !marqueeAdded.ContainsKey((object)node) && IsDescendantOfSelection(node)) {
-                marqueeAdded.Add((object)node, (object)true);
+            if (!selection.ContainsKey(node) && !marqueeAdded.ContainsKey(node) && IsDescendantOfSelection(node)) {
+                marqueeAdded.Add(node, true);
             } else if (!IsDescendantOfSelection(node)) {
-                marqueeNodes.Remove((object)node);
+                marqueeNodes.Remove(node);
             }
         }
         AddNodes((System.Collections.IDictionary)marqueeNodes);
