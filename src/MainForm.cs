@@ -362,18 +362,18 @@ public sealed partial class MainForm : Form
     /// its ValueChanged handler, which writes the value back to WordCloud and, for count and
     /// length, lays the cloud out again.
     /// </summary>
-    private void MainForm_Shown(object a, EventArgs b)
+    private void MainForm_Shown(object sender, EventArgs e)
     {
         try
         {
             this.RefreshGrid();
-            this.wordCountUpDown.Value = (decimal)WordCloud.MaxWordCount();
-            this.labelLengthUpDown.Value = (decimal)WordCloud.MaxLabelLength();
+            this.wordCountUpDown.Value = WordCloud.MaxWordCount();
+            this.labelLengthUpDown.Value = WordCloud.MaxLabelLength();
             this.stretchUpDown.Value = (decimal)WordCloud.HorizontalStretch();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
@@ -394,9 +394,9 @@ public sealed partial class MainForm : Form
             this.itemsGrid.DataSource = this.itemsView;
             this.itemsGrid.Focus();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
@@ -409,23 +409,21 @@ public sealed partial class MainForm : Form
         try
         {
             string text = string.Empty;
-            IDataObject object2 = Clipboard.GetDataObject();
-            bool flag = !object2.GetDataPresent(DataFormats.Text);
-            if (!flag)
+            IDataObject dataObject = Clipboard.GetDataObject();
+            if (dataObject.GetDataPresent(DataFormats.Text))
             {
                 text = Clipboard.GetText();
             }
-            flag = text.Length <= 0;
-            if (!flag)
+            if (text.Length > 0)
             {
                 WordCloud.LoadFromText(text);
                 WordCloud.Layout();
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
@@ -433,20 +431,20 @@ public sealed partial class MainForm : Form
     /// Changing the word count or label length needs a new layout. Changing the stretch does not
     /// call Layout here.
     /// </summary>
-    private void WordCountUpDown_ValueChanged(object a, EventArgs b)
+    private void WordCountUpDown_ValueChanged(object sender, EventArgs e)
     {
         // The casts are safe: the spinner range is 50 to 1000 with no decimals.
         WordCloud.SetMaxWordCount(((int)this.wordCountUpDown.Value));
         WordCloud.Layout();
     }
 
-    private void LabelLengthUpDown_ValueChanged(object a, EventArgs b)
+    private void LabelLengthUpDown_ValueChanged(object sender, EventArgs e)
     {
         WordCloud.SetMaxLabelLength(((int)this.labelLengthUpDown.Value));
         WordCloud.Layout();
     }
 
-    private void StretchUpDown_ValueChanged(object a, EventArgs b)
+    private void StretchUpDown_ValueChanged(object sender, EventArgs e)
     {
         WordCloud.SetHorizontalStretch(((float)this.stretchUpDown.Value));
     }
@@ -455,7 +453,7 @@ public sealed partial class MainForm : Form
     /// SelectFile may return a path that does not exist, for example when the dialog is cancelled.
     /// File.Exists then skips loading, and the grid is still refreshed.
     /// </summary>
-    private void LoadTextButton_Click(object a, EventArgs b)
+    private void LoadTextButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -467,13 +465,13 @@ public sealed partial class MainForm : Form
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
-    private void LoadLinesButton_Click(object a, EventArgs b)
+    private void LoadLinesButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -485,13 +483,13 @@ public sealed partial class MainForm : Form
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
-    private void LoadDataSetButton_Click(object a, EventArgs b)
+    private void LoadDataSetButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -503,18 +501,18 @@ public sealed partial class MainForm : Form
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
-    private void PasteButton_Click(object a, EventArgs b)
+    private void PasteButton_Click(object sender, EventArgs e)
     {
         this.PasteFromClipboard();
     }
 
-    private void LoadFolderButton_Click(object a, EventArgs b)
+    private void LoadFolderButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -528,16 +526,16 @@ public sealed partial class MainForm : Form
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
     /// <summary>
     /// Adding a shape does not call Layout here, unlike the other loaders.
     /// </summary>
-    private void ShapeButton_Click(object a, EventArgs b)
+    private void ShapeButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -548,18 +546,18 @@ public sealed partial class MainForm : Form
             }
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
-    private void ConnectionHelpButton_Click(object a, EventArgs b)
+    private void ConnectionHelpButton_Click(object sender, EventArgs e)
     {
         MessageBox.Show(StringTable.GetString(-123676034));
     }
 
-    private void QueryHelpButton_Click(object a, EventArgs b)
+    private void QueryHelpButton_Click(object sender, EventArgs e)
     {
         MessageBox.Show(StringTable.GetString(-123675217));
     }
@@ -568,7 +566,7 @@ public sealed partial class MainForm : Form
     /// A new ODBC connection is made on each click. Connection, query and load errors all go to the
     /// same message box.
     /// </summary>
-    private void LoadDatabaseButton_Click(object a, EventArgs b)
+    private void LoadDatabaseButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -579,13 +577,13 @@ public sealed partial class MainForm : Form
             WordCloud.Layout();
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
-    private void CloseButton_Click(object a, EventArgs b)
+    private void CloseButton_Click(object sender, EventArgs e)
     {
         this.Close();
     }
@@ -593,20 +591,20 @@ public sealed partial class MainForm : Form
     /// <summary>
     /// The filter is set again on every keystroke. MatchesFilter reads the text box live.
     /// </summary>
-    private void FilterTextBox_TextChanged(object a, EventArgs b)
+    private void FilterTextBox_TextChanged(object sender, EventArgs e)
     {
         this.itemsView.ApplyFilter(new Predicate<Item>(this.MatchesFilter));
     }
 
-    private void ShowTextButton_Click(object a, EventArgs b)
+    private void ShowTextButton_Click(object sender, EventArgs e)
     {
         try
         {
             WordCloud.ShowEntriesAsText();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
@@ -614,7 +612,7 @@ public sealed partial class MainForm : Form
     /// CurrentRow is null when the grid has no rows. The exception that follows is shown in the
     /// message box.
     /// </summary>
-    private void RemoveButton_Click(object a, EventArgs b)
+    private void RemoveButton_Click(object sender, EventArgs e)
     {
         try
         {
@@ -625,25 +623,25 @@ public sealed partial class MainForm : Form
             WordCloud.RemoveEntry(item);
             this.RefreshGrid();
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            MessageBox.Show(exception1.Message);
+            MessageBox.Show(ex.Message);
         }
     }
 
     /// <summary>
     /// Lowercases both sides so the match ignores case. An empty filter matches every item.
     /// </summary>
-    private bool MatchesFilter(Item a) =>
-        a.Text.ToLower().Contains(this.filterTextBox.Text.ToLower());
+    private bool MatchesFilter(Item item) =>
+        item.Text.ToLower().Contains(this.filterTextBox.Text.ToLower());
 
-    protected override void Dispose(bool flag)
+    protected override void Dispose(bool disposing)
     {
-        if (flag && (this.components != null))
+        if (disposing && (this.components != null))
         {
             this.components.Dispose();
         }
-        base.Dispose(flag);
+        base.Dispose(disposing);
     }
 
     /// <summary>
