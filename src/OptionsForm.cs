@@ -12,17 +12,17 @@ public sealed class OptionsForm : Form
 {
     private System.ComponentModel.IContainer components = null;
 
-    private Label label1;
+    private Label qualityLabel;
 
-    private TrackBar trackBar1;
+    private TrackBar qualityTrackBar;
 
-    private ComboBox comboBox1;
+    private ComboBox formatComboBox;
 
-    private Label label2;
+    private Label formatLabel;
 
-    private Button button1;
+    private Button okButton;
 
-    private int m_Duration = 1;
+    private int m_Quality = 1;
 
     private string m_FileOut = string.Empty;
 
@@ -44,68 +44,68 @@ public sealed class OptionsForm : Form
 
     private void InitializeComponent()
     {
-        label1 = new System.Windows.Forms.Label();
-        trackBar1 = new System.Windows.Forms.TrackBar();
-        comboBox1 = new System.Windows.Forms.ComboBox();
-        label2 = new System.Windows.Forms.Label();
-        button1 = new System.Windows.Forms.Button();
-        ((System.ComponentModel.ISupportInitialize)trackBar1).BeginInit();
+        qualityLabel = new System.Windows.Forms.Label();
+        qualityTrackBar = new System.Windows.Forms.TrackBar();
+        formatComboBox = new System.Windows.Forms.ComboBox();
+        formatLabel = new System.Windows.Forms.Label();
+        okButton = new System.Windows.Forms.Button();
+        ((System.ComponentModel.ISupportInitialize)qualityTrackBar).BeginInit();
         SuspendLayout();
-        label1.AutoSize = true;
-        label1.Location = new System.Drawing.Point(12, 11);
-        label1.Name = "label1";
-        label1.Size = new System.Drawing.Size(113, 13);
-        label1.TabIndex = 0;
-        label1.Text = "Bitrate to Export (kbps):";
-        trackBar1.Location = new System.Drawing.Point(12, 27);
-        trackBar1.Maximum = 5000;
-        trackBar1.Minimum = 50;
-        trackBar1.Name = "trackBar1";
-        trackBar1.Size = new System.Drawing.Size(351, 45);
-        trackBar1.TabIndex = 1;
-        trackBar1.TickFrequency = 10;
-        trackBar1.Value = 500;
-        trackBar1.Scroll += new System.EventHandler(trackBar1_Scroll);
-        comboBox1.FormattingEnabled = true;
-        comboBox1.Location = new System.Drawing.Point(106, 75);
-        comboBox1.Name = "comboBox1";
-        comboBox1.Size = new System.Drawing.Size(81, 21);
-        comboBox1.TabIndex = 2;
-        label2.AutoSize = true;
-        label2.Location = new System.Drawing.Point(12, 78);
-        label2.Name = "label2";
-        label2.Size = new System.Drawing.Size(74, 13);
-        label2.TabIndex = 3;
-        label2.Text = "Bitmap Format:";
-        button1.Location = new System.Drawing.Point(268, 73);
-        button1.Name = "button1";
-        button1.Size = new System.Drawing.Size(95, 23);
-        button1.TabIndex = 4;
-        button1.Text = "OK";
-        button1.UseVisualStyleBackColor = true;
-        button1.Click += new System.EventHandler(button1_Click);
+        qualityLabel.AutoSize = true;
+        qualityLabel.Location = new System.Drawing.Point(12, 11);
+        qualityLabel.Name = "qualityLabel";
+        qualityLabel.Size = new System.Drawing.Size(113, 13);
+        qualityLabel.TabIndex = 0;
+        qualityLabel.Text = "Bitrate to Export (kbps):";
+        qualityTrackBar.Location = new System.Drawing.Point(12, 27);
+        qualityTrackBar.Maximum = 5000;
+        qualityTrackBar.Minimum = 50;
+        qualityTrackBar.Name = "qualityTrackBar";
+        qualityTrackBar.Size = new System.Drawing.Size(351, 45);
+        qualityTrackBar.TabIndex = 1;
+        qualityTrackBar.TickFrequency = 10;
+        qualityTrackBar.Value = 500;
+        qualityTrackBar.Scroll += new System.EventHandler(QualityTrackBar_Scroll);
+        formatComboBox.FormattingEnabled = true;
+        formatComboBox.Location = new System.Drawing.Point(106, 75);
+        formatComboBox.Name = "formatComboBox";
+        formatComboBox.Size = new System.Drawing.Size(81, 21);
+        formatComboBox.TabIndex = 2;
+        formatLabel.AutoSize = true;
+        formatLabel.Location = new System.Drawing.Point(12, 78);
+        formatLabel.Name = "formatLabel";
+        formatLabel.Size = new System.Drawing.Size(74, 13);
+        formatLabel.TabIndex = 3;
+        formatLabel.Text = "Bitmap Format:";
+        okButton.Location = new System.Drawing.Point(268, 73);
+        okButton.Name = "okButton";
+        okButton.Size = new System.Drawing.Size(95, 23);
+        okButton.TabIndex = 4;
+        okButton.Text = "OK";
+        okButton.UseVisualStyleBackColor = true;
+        okButton.Click += new System.EventHandler(OkButton_Click);
         AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
         AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
         ClientSize = new System.Drawing.Size(392, 114);
-        Controls.Add(button1);
-        Controls.Add(label2);
-        Controls.Add(comboBox1);
-        Controls.Add(trackBar1);
-        Controls.Add(label1);
+        Controls.Add(okButton);
+        Controls.Add(formatLabel);
+        Controls.Add(formatComboBox);
+        Controls.Add(qualityTrackBar);
+        Controls.Add(qualityLabel);
         FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
         MaximizeBox = false;
         MinimizeBox = false;
         Name = "PacSave";
         Text = "PacSave";
         Shown += new System.EventHandler(PacSave_Shown);
-        ((System.ComponentModel.ISupportInitialize)trackBar1).EndInit();
+        ((System.ComponentModel.ISupportInitialize)qualityTrackBar).EndInit();
         ResumeLayout(false);
         PerformLayout();
     }
 
     public int GetQuality()
     {
-        return m_Duration;
+        return m_Quality;
     }
 
     public string GetOutputPath()
@@ -120,39 +120,38 @@ public sealed class OptionsForm : Form
 
     private void PacSave_Shown(object sender, System.EventArgs e)
     {
-        trackBar1.Value = 500;
-        UpdateDuration();
+        qualityTrackBar.Value = 500;
+        UpdateQuality();
         foreach (string key in DrawingConverter.GetEncodersByMimeType().Keys)
         {
-            string value = key;
             // Uppercasing first lets Replace match the prefix; a key image/png shows as PNG.
-            comboBox1.Items.Add(value.ToUpperInvariant().Replace("IMAGE/", string.Empty));
+            formatComboBox.Items.Add(key.ToUpperInvariant().Replace("IMAGE/", string.Empty));
         }
         // Selects nothing if no PNG entry was added.
-        comboBox1.SelectedItem = "PNG";
+        formatComboBox.SelectedItem = "PNG";
     }
 
-    private void trackBar1_Scroll(object sender, System.EventArgs e)
+    private void QualityTrackBar_Scroll(object sender, System.EventArgs e)
     {
-        UpdateDuration();
+        UpdateQuality();
     }
 
-    private void UpdateDuration()
+    private void UpdateQuality()
     {
-        m_Duration = trackBar1.Value;
-        label1.Text = string.Format("Bitrate to Export ({0} kbps):", m_Duration);
+        m_Quality = qualityTrackBar.Value;
+        qualityLabel.Text = string.Format("Bitrate to Export ({0} kbps):", m_Quality);
     }
 
-    private void button1_Click(object sender, System.EventArgs e)
+    private void OkButton_Click(object sender, System.EventArgs e)
     {
         try
         {
             // Throws when no item is selected. The exception propagates before Close, so the dialog
             // stays up.
-            m_Format = comboBox1.SelectedItem.ToString().ToLowerInvariant();
+            m_Format = formatComboBox.SelectedItem.ToString().ToLowerInvariant();
             // Rebuilds the MIME type from the lowercase name; png gives image/png.
-            string value = "image/{EXT}".Replace("{EXT}", m_Format);
-            m_FileOut = ColorBlender.ShowSaveFileDialog(value, "Predefined Asset Codec - " + m_Format, "*." + m_Format);
+            string mimeType = "image/{EXT}".Replace("{EXT}", m_Format);
+            m_FileOut = ColorBlender.ShowSaveFileDialog(mimeType, "Predefined Asset Codec - " + m_Format, "*." + m_Format);
         }
         catch (System.Exception)
         {
