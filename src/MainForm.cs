@@ -7,7 +7,7 @@ using System.IO;
 using System.Windows.Forms;
 using Equin.ApplicationFramework;
 
-public sealed partial class MainForm : Form
+public sealed class MainForm : Form
 {
     private IContainer components = null;
     private Panel leftPanel;

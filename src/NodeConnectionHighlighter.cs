@@ -7,14 +7,14 @@ internal sealed class NodeConnectionHighlighter : NodeConnection
 {
 	private PCamera _camera;
 
-	internal NodeConnectionHighlighter(PNode source, PNode target, PCamera camera)
-		: base(source, target)
+	internal NodeConnectionHighlighter(PNode marqueeParent, PNode target, PCamera camera)
+		: base(marqueeParent, target)
 	{
 		_camera = camera;
 	}
 
-	internal NodeConnectionHighlighter(PNode source, PNodeList targets, PCamera camera)
-		: base(source, targets)
+	internal NodeConnectionHighlighter(PNode marqueeParent, PNodeList targets, PCamera camera)
+		: base(marqueeParent, targets)
 	{
 		_camera = camera;
 	}

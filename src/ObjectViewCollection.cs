@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Equin.ApplicationFramework;
 
-internal sealed partial class ObjectViewCollection<T> : List<KeyValuePair<ObjectViewEntry<T>, int>>
+internal sealed class ObjectViewCollection<T> : List<KeyValuePair<ObjectViewEntry<T>, int>>
 {
 	/// <summary>
 	/// Duplicates are not checked; the same list, view and index can be added more than once.

@@ -33,17 +33,17 @@ internal class SlidingWindow
         // Moves the live data to the start of the buffer. It keeps keepSizeBefore bytes of history
         // behind the position, plus one more. windowStart drops by the distance moved, so position
         // and validBytes stay valid.
-        uint destOffset = windowStart + position - keepSizeBefore;
-        if (destOffset != 0)
+        uint offset = windowStart + position - keepSizeBefore;
+        if (offset != 0)
         {
-            destOffset--;
+            offset--;
         }
-        uint destStart = windowStart + validBytes - destOffset;
-        for (uint i = 0u; i < destStart; i++)
+        uint byteCount = windowStart + validBytes - offset;
+        for (uint i = 0u; i < byteCount; i++)
         {
-            buffer[i] = buffer[destOffset + i];
+            buffer[i] = buffer[offset + i];
         }
-        windowStart -= destOffset;
+        windowStart -= offset;
     }
 
     /// <summary>

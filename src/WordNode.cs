@@ -144,9 +144,6 @@ public sealed class WordNode : PNode {
 		region.Dispose();
 	}
 
-	// Methods
-
-
 	public override void StartResizeBounds() { pathBounds = Bounds;}
 
 	public override void EndResizeBounds() { pathBounds = Bounds;}

@@ -12,7 +12,7 @@ static class Program {
 		Application.SetCompatibleTextRenderingDefault(false);
 		string argument = string.Empty;
 		// Only the first argument is passed on. Without arguments an empty string is used.
-		if (args.Length > 0) argument = Convert.ToString(args[0]);
+		if (args.Length > 0) argument = args[0];
 		CloudHostForm form = new CloudHostForm();
 		form.OpenFile(argument);
 		Application.Run(form);
