@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using UMD.HCIL.Piccolo;
 
 /// <summary>
@@ -39,6 +40,13 @@ public sealed class CaptionNode : PNode
 	protected override void Paint(PaintContext paintContext)
 	{
 		base.Paint(paintContext);
-		if (text.Length > 0) paintContext.Graphics.DrawString(text, font, textBrush, bounds.Location);
+		if (text.Length == 0) return;
+		// A filled path, as the words are, paints at any view scale; a font's points become world units.
+		Graphics g = paintContext.Graphics;
+		using (GraphicsPath path = new GraphicsPath())
+		{
+			path.AddString(text, font.FontFamily, (int)font.Style, font.SizeInPoints * g.DpiY / 72f, bounds.Location, StringFormat.GenericDefault);
+			g.FillPath(textBrush, path);
+		}
 	}
 }

@@ -148,6 +148,25 @@ public class InteractionTests
 	}
 
 	[Fact]
+	public void DeepZoomOnTheTrialWatermarkStillPaints()
+	{
+		Ui.Run(delegate
+		{
+			using (CloudHostForm form = Ui.StartProgram())
+			{
+				BuildTests.AddWords("tau", "nu");
+				BuildTests.Build(form);
+				PCamera camera = form.Canvas.Camera;
+				PointF mark = Center(form.Canvas.Layer.ChildrenReference.Find(n => n is CaptionNode));
+				PointF middle = Center(camera);
+				camera.ViewMatrix = new Matrix(50, 0, 0, 50, middle.X - 50 * mark.X, middle.Y - 50 * mark.Y);
+				// The caption's 50-point font, drawn as text at this scale, made GDI+ fail.
+				Shot(form.Canvas).Dispose();
+			}
+		});
+	}
+
+	[Fact]
 	public void DoubleClickZoomsToFitTheCloud()
 	{
 		Ui.Run(delegate
